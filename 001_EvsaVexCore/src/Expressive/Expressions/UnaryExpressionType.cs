@@ -1,0 +1,12 @@
+namespace Expressive.Expressions
+{
+    /// <summary>
+    /// Operators that apply to a single operand.
+    /// </summary>
+    internal enum UnaryExpressionType
+    {
+        Minus,
+        Not,
+        Plus,
+    }
+}
