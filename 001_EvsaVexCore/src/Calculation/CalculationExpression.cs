@@ -132,7 +132,7 @@ namespace EvsaVex.Core.Calculation
 
         /// <summary>
         /// Doubles are rounded to 4 places, e.g. 1/3 gives 0.3333. true is 1, false is 0, and null,
-        /// strings, longs and other types give 0.
+        /// strings and other types give 0.
         /// </summary>
         public decimal EvaluateAsDecimal(Game game, string parentId = null, Dictionary<string, object> variables = null)
         {
@@ -145,6 +145,7 @@ namespace EvsaVex.Core.Calculation
             }
 
             if (retValue is int) return Convert.ToDecimal(retValue);
+            if (retValue is long) return Convert.ToDecimal(retValue);
             if (retValue is bool) return (bool) retValue ? decimal.One : decimal.Zero;
 
             return decimal.Zero;
@@ -193,6 +194,16 @@ namespace EvsaVex.Core.Calculation
 
                 if (tb.Length == 0)
                 {
+                    // A name already in brackets is copied as it is, brackets included.
+                    if (input[idx] == '[')
+                    {
+                        var close = input.IndexOf(']', idx);
+                        var end = close < 0 ? input.Length : close + 1;
+                        sb.Append(input, idx, end - idx);
+                        idx = end;
+                        continue;
+                    }
+
                     if (markerRx.IsMatch(input[idx].ToString()))
                     {
                         if (input[idx] == '\'')

@@ -15,9 +15,8 @@ namespace EvsaVex.Core.Mobile
         /// </summary>
         public static string GetHintsText(this ActionResult res, string none)
         {
-            // The cast throws if any narrative is not a SimpleText; a null entry becomes an empty
-            // string.
-            string text = String.Join("\n\n", res.Narratives.Select(n => ((SimpleText)n)?.ProcessedText ?? ""));
+            // Narratives that are not a SimpleText are left out.
+            string text = String.Join("\n\n", res.Narratives.OfType<SimpleText>().Select(n => n.ProcessedText ?? ""));
             if (String.IsNullOrEmpty(text))
                 return none;
             else

@@ -228,6 +228,8 @@ namespace EvsaVex.Core.Model
 			this.Calculations.AddRange(story.Calculations);
 			this.Translations = story.Translations;
 			this.CurrentScene = _storage.LoadScene(save.CurrentSceneId);
+			_sceneSearchCache.Clear();
+			_globalSearchCache.Clear();
 			this.Variables.Set("current.scene", "@" + save.CurrentSceneId);
 			this.CurrentCombat = save.CurrentCombat;
 			if (this.CurrentCombat != null)
@@ -235,9 +237,9 @@ namespace EvsaVex.Core.Model
 				this.CurrentCombat.Combatants.ForEach(x => x.Character.Vars = Variables);
 				this.CurrentCombat.Initialized = true;
 			}
-			// Building a Stack from an enumerable reverses its order, so wrapping it twice keeps
-			// the saved top-of-stack on top.
-			this.CallStack = new Stack<FableActionPointer>(new Stack<FableActionPointer>(save.CallStack));
+			// The save is read back into a Stack in reverse, and building a Stack from it reverses
+			// it once more, which puts the saved top-of-stack on top again.
+			this.CallStack = new Stack<FableActionPointer>(save.CallStack);
 			this.DisplayedNarratives.AddRange(save.RecordedNarratives);
 			this._progressIds.AddRange(progress);
             this.CurrentChoices = save.CurrentChoices;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EvsaVex.Core.Helpers;
 using EvsaVex.Core.Model.Actions;
 using EvsaVex.Core.Model.Choices;
 using EvsaVex.Core.Model.Conditions;
@@ -194,7 +193,7 @@ namespace EvsaVex.Core.Model
         {
             switch (criteria)
             {
-                case ItemCriteria.Any:
+                case ItemCriteria.None:
                     return true;
                 // Several labels share one return; each label only fires when its when-clause
                 // holds, and all other cases fall to default false.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EvsaVex.Core.Helpers;
 using EvsaVex.Core.Model.Actions;
 using EvsaVex.Core.Model.Choices;
 

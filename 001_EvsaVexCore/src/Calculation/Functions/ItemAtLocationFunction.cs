@@ -46,8 +46,8 @@ namespace EvsaVex.Core.Calculation.Functions
                             location = Constants.WornLocation;
             }
             if (location == "carried") location = Constants.InventoryLocation;
-            // 'here' becomes '@' plus the 'sceneid' evaluation variable.
-            if (location == "here") location = $"@{Variables["sceneid"]}";
+            // 'here' becomes the 'sceneid' evaluation variable, the location of an item in the scene.
+            if (location == "here") location = $"{Variables["sceneid"]}";
 
             // Smart keys are resolved after the keyword mapping, so mapped constants also pass
             // through it.

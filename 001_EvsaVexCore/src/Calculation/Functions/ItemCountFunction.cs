@@ -59,10 +59,10 @@ namespace EvsaVex.Core.Calculation.Functions
                 if (location == "carried")
                     location = Constants.InventoryLocation;
 
-                // The current scene's location is "@" plus the sceneid variable; the indexer
-                // throws if Variables lacks "sceneid".
+                // The current scene's location is the sceneid variable; the indexer throws if
+                // Variables lacks "sceneid".
                 if (location == "here")
-                    location = $"@{Variables["sceneid"]}";
+                    location = $"{Variables["sceneid"]}";
             }
 
             if (itemId.StartsWith("#"))

@@ -40,6 +40,7 @@ namespace EvsaVex.Core.Calculation.Functions
             {
                 throw new ExpressiveException($"Roll function parameter 1 should be id of calculation.");
             }
+            id = id.AsId();
             // Id match ignores case. With duplicate ids the first calculation wins.
             var gameCalculation = _game.Calculations.FirstOrDefault(c => c.Id.ToLowerInvariant() == id.ToLowerInvariant());
             if (gameCalculation == null)

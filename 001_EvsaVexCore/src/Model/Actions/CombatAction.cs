@@ -2,7 +2,6 @@ using EvsaVex.Core.Model;
 using EvsaVex.Core.Model.Actions.Combat;
 using EvsaVex.Core.Model.Choices;
 using EvsaVex.Core.Model.Narratives;
-using EvsaVex.Core.Model.Setup;
 using System;
 using System.Collections.Generic;
 using System.Linq;

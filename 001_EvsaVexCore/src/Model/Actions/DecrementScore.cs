@@ -13,7 +13,7 @@ namespace EvsaVex.Core.Model.Actions
 
         protected override ActionResult Execute (Game game)
         {
-            this.DeltaExpression = DecrementBy;
+            this.DeltaExpression = "-(" + DecrementBy + ")";
             var res = this.ApplyDelta(game);
             var name = this.Key;
 
@@ -25,7 +25,7 @@ namespace EvsaVex.Core.Model.Actions
             }
 
             // The "###" format prints nothing for a zero amount, so the bubble reads "Name -".
-            var b = new Bubble() { Id = this.Id + "-bubble", Type = BubbleType.Red, Text = string.Format("{0} -{1:###}", name, res) };
+            var b = new Bubble() { Id = this.Id + "-bubble", Type = BubbleType.Red, Text = string.Format("{0} -{1:###}", name, -res) };
             return new ActionResult(b);
         }
     }

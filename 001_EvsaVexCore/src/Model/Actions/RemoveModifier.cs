@@ -1,4 +1,3 @@
-using EvsaVex.Core.Model.Setup;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using EvsaVex.Core.Calculation;
 using EvsaVex.Core.Model.Conditions;
-using EvsaVex.Core.Model.Setup;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using EvsaVex.Core.Calculation;
-using EvsaVex.Core.Model.Setup;
 
 namespace EvsaVex.Core.Model.Actions
 {

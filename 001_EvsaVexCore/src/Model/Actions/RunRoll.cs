@@ -1,5 +1,4 @@
 using EvsaVex.Core.Calculation;
-using EvsaVex.Core.Model.Setup;
 using System.Linq;
 
 namespace EvsaVex.Core.Model.Actions
