@@ -28,7 +28,7 @@ namespace Draravik.AndroidApp
             TextAlignment = TextAlignment.Center;
             _profileButton = profileButton;
 
-            SetBackgroundResource(_bubble.Type == BubbleType.Happy ? Resource.Drawable.translucent_black_box_leftweight_line : Resource.Drawable.translucent_black_box_rightweight_line);
+            SetBackgroundResource(_bubble.Type == BubbleType.Green ? Resource.Drawable.translucent_black_box_leftweight_line : Resource.Drawable.translucent_black_box_rightweight_line);
 
             Typeface face = ResourcesCompat.GetFont(Context, Resource.Font.Nunito_Sans_Bold);
             SetShadowLayer(0f, 0f, Resources.GetFloat(Resource.Dimension.shadow_bubble), Color.Argb(128, 0, 0, 0));
@@ -134,7 +134,7 @@ namespace Draravik.AndroidApp
         {
             if (_bubble.AffectProfileIcon && _profileButton is not null)
             {
-                if (_bubble.Type == BubbleType.Happy)
+                if (_bubble.Type == BubbleType.Green)
                 {
                     _profileButton.ShowAlert(UserIconAlert.Green, _bubble.ProfileIconText, !isReplay);
                 }

@@ -278,7 +278,7 @@ namespace Draravik.AndroidApp
             // Speed setting 4 turns the typewriter effect into a static display.
             if (((Global)Context.ApplicationContext).UserSettings.Speed == 4 && _effect == TextBoxEffect.Typewriter)
             {
-                _effect = TextBoxEffect.Static;
+                _effect = TextBoxEffect.None;
             }
 
             // A one-shot timer that Animation_Loop re-arms on every tick; the interval it gets

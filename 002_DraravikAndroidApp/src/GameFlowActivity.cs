@@ -222,7 +222,7 @@ namespace Draravik.AndroidApp
                 // succeeded; on failure only a log event is written.
                 if (res.Result)
                 {
-                    ((Global) Android.App.Application.Context).Storage.SetPurchasedContent(Constants
+                    ((Global) Android.App.Application.Context).Storage.SetPurchasedContent(Shared.Constants
                         .FullPackageProductId);
                     ((Global) Android.App.Application.Context).InAppPurchaseManager
                         .FinishProductPurchase(purchase.PurchaseToken);
@@ -248,7 +248,7 @@ namespace Draravik.AndroidApp
             _game = game;
             _backgroundView.ClearImage();
             ((Global) Application.ApplicationContext).Audio.Stop(null, 0, false, false);
-            _scroll.Clear(true);
+            _scroll.Clear(true, null);
             // Same top space as in OnCreate: 70% of the screen height, so on a 2000 px screen the
             // first content starts 1400 px down.
             _scroll.AddSpace((int) Math.Round(ScreenUtil.HeightPixels * 0.7f), true);

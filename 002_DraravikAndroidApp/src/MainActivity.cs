@@ -1,6 +1,7 @@
 using System;
 using Android.App;
 using Android.OS;
+using Android.Runtime;
 using AndroidX.AppCompat.App;
 using Android.Views;
 using System.Threading.Tasks;
@@ -203,7 +204,7 @@ namespace Draravik.AndroidApp
             copyright.Text = $"v{pInfo.VersionName}, © EvsaVex Productions 2020";
 
             appContext.Audio = new AudioManagerAndroid(appContext.UserSettings);
-            appContext.Audio.PlayBackgroundMusic(ResourceUtil.ResourcePath(Resource.Raw.theme));
+            appContext.Audio.PlayBackgroundMusic(ResourceUtil.ResourcePath(Resource.Raw.theme), 1f, "music");
 
             if (((AccessibilityManager)GetSystemService(AccessibilityService)).IsTouchExplorationEnabled)
             {
@@ -244,7 +245,7 @@ namespace Draravik.AndroidApp
 
             ((Global)Application).InAppPurchaseManager.TransactionPurchased += InAppPurchaseManager_TransactionPurchased;
             ((Global)Application).InAppPurchaseManager.TransactionRestored += InAppPurchaseManager_TransactionPurchased;
-            ((Global)Application).InAppPurchaseManager.BeginCheckForPurchases();
+            ((Global)Application).InAppPurchaseManager.BeginCheckForPurchases(false);
         }
 
         /// <summary>

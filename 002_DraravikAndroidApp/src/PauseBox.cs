@@ -50,7 +50,7 @@ namespace Draravik.AndroidApp
 
             // An invisible button still gets a visible box while touch exploration is on, so a
             // screen reader user has something to focus and tap.
-            if (_pause.Type != PauseType.InvisibleButton || am.IsTouchExplorationEnabled)
+            if (_pause.Type != PauseType.Invisible || am.IsTouchExplorationEnabled)
             {
                 if (am.IsTouchExplorationEnabled)
                 {
@@ -64,13 +64,13 @@ namespace Draravik.AndroidApp
                     else
                     {
                         Text = "...";
-                        ContentDescription = UI.Lang.AccessibilityNext;
+                        ContentDescription = Lang.AccessibilityNext;
                     }
                 }
                 else
                 {
                     Text = "...";
-                    ContentDescription = UI.Lang.AccessibilityNext;
+                    ContentDescription = Lang.AccessibilityNext;
                 }
 
                 // Starts transparent; Run fades it in or sets BoxAlpha directly.
@@ -136,7 +136,7 @@ namespace Draravik.AndroidApp
                 Task.Delay(_pause.WaitTime).ContinueWith(t => Post(() => End()));
             }
 
-            if (_pause.Type == PauseType.FadeEnterWhiteBox)
+            if (_pause.Type == PauseType.Bar)
             {
                 var fadeIn = ObjectAnimator.OfFloat(this, "alpha", 0, Constants.BoxAlpha);
                 fadeIn.SetDuration(100);
@@ -159,7 +159,7 @@ namespace Draravik.AndroidApp
             _finished = true;
 
             // The fade-out runs only on a visible box; End is called when the animation finishes.
-            if (_pause.Type != PauseType.InvisibleButton)
+            if (_pause.Type != PauseType.Invisible)
             {
                 var fadeOut = ObjectAnimator.OfFloat(this, "alpha", Constants.BoxAlpha, 0);
                 fadeOut.SetDuration(100);

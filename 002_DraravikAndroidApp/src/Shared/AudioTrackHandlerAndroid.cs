@@ -32,7 +32,7 @@ namespace Draravik.AndroidApp.Shared
         }
 
         // Start a play up based on replace mode
-        public override void Play(string filename, LoopMode loop = LoopMode.OneShot, float volume = 1, ReplaceMode replace = ReplaceMode.ReplaceImmediately, int? fadeTime = null)
+        public override void Play(string filename, LoopMode loop = LoopMode.None, float volume = 1, ReplaceMode replace = ReplaceMode.Replace, int? fadeTime = null)
         {
             // Remove any done players
             foreach (var player in _players.ToArray())
@@ -54,7 +54,7 @@ namespace Draravik.AndroidApp.Shared
                 return;
             }
 
-            if (replace == ReplaceMode.WaitForPrevious)
+            if (replace == ReplaceMode.Queue)
             {
                 // Queue
                 _playQueue.Enqueue(new AudioItem { Filename = filename, Volume = volume, LoopMode = loop, ReplaceMode = replace, FadeTime = fadeTime.GetValueOrDefault() });
@@ -73,18 +73,18 @@ namespace Draravik.AndroidApp.Shared
             _playQueue.Clear();
 
             // Do replace if needed
-            if (replace == ReplaceMode.ReplaceImmediately)
+            if (replace == ReplaceMode.Replace)
             {
                 Stop(0, false);
                 Start(filename, loop, volume, fadeTime.GetValueOrDefault());
             }
-            else if (replace == ReplaceMode.ReplaceWithFade)
+            else if (replace == ReplaceMode.CrossFade)
             {
                 // Without a fade time, both the fade out and the fade in last 1000 ms.
                 Stop(fadeTime ?? 1000, false);
                 Start(filename, loop, volume, fadeTime ?? 1000);
             }
-            else if (replace == ReplaceMode.WaitForPreviousAndStopAutoLooping)
+            else if (replace == ReplaceMode.Fade)
             {
                 // Queue next track
                 _playQueue.Enqueue(new AudioItem { Filename = filename, Volume = volume, LoopMode = loop, ReplaceMode = replace, FadeTime = fadeTime.GetValueOrDefault() });
@@ -207,11 +207,11 @@ namespace Draravik.AndroidApp.Shared
 
         private void Start(string filename, LoopMode loop, float volume, int fadeTime)
         {
-            var player = CreateNewPlayer(filename, loop == LoopMode.Looping);
+            var player = CreateNewPlayer(filename, loop == LoopMode.Cycle);
 
             // Looping uses a chained second player instead of the built-in loop, so playback
             // continues without a gap.
-            if (loop == LoopMode.Looping)
+            if (loop == LoopMode.Cycle)
             {
                 _nextPlayer = CreateNewPlayer(player.Filename, true);
                 player.SetNextMediaPlayer(_nextPlayer);
@@ -239,7 +239,7 @@ namespace Draravik.AndroidApp.Shared
 
             // The earlier next player is replaced, now with the right volume; the first one is
             // never started or released here.
-            if (loop == LoopMode.Looping)
+            if (loop == LoopMode.Cycle)
             {
                 _nextPlayer = CreateNewPlayer(filename, true);
                 _nextPlayer.SetVolume(amplitude, amplitude);

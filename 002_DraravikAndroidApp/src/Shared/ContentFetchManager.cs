@@ -54,15 +54,15 @@ namespace Draravik.AndroidApp.Shared
 
                     // Progress types other than these three update the bar but leave the text
                     // unchanged.
-                    if (type == ProgressType.Preparing)
+                    if (type == ProgressType.PreparingContent)
                     {
                         downloadView.TextView.Text = Lang.PreparingContent;
                     }
-                    if (type == ProgressType.Updating)
+                    if (type == ProgressType.UpdatingContent)
                     {
                         downloadView.TextView.Text = Lang.UpdatingContent;
                     }
-                    if (type == ProgressType.Downloading)
+                    if (type == ProgressType.DownloadingExtraContent)
                     {
                         downloadView.TextView.Text = Lang.FetchingContent;
                     }                    

@@ -107,4 +107,31 @@ namespace Draravik.AndroidApp.Shared
             _purchasesReceived?.Invoke(purchases);
         }
     }
+
+    /// <summary>
+    /// Same pattern for acknowledging a purchase: success runs the success action, any other code
+    /// the error action.
+    /// </summary>
+    public class AcknowledgePurchaseResponseListener : Java.Lang.Object, IAcknowledgePurchaseResponseListener
+    {
+        readonly Action _onSuccess;
+        readonly Action<BillingResponseCode> _onError;
+
+        public AcknowledgePurchaseResponseListener(Action onSuccess, Action<BillingResponseCode> onError)
+        {
+            _onSuccess = onSuccess;
+            _onError = onError;
+        }
+
+        public void OnAcknowledgePurchaseResponse(BillingResult billingResult)
+        {
+            if (billingResult.ResponseCode != BillingResponseCode.Ok)
+            {
+                _onError?.Invoke(billingResult.ResponseCode);
+                return;
+            }
+
+            _onSuccess?.Invoke();
+        }
+    }
 }

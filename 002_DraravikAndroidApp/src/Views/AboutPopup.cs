@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.Widget;
 using Draravik.AndroidApp.Shared;
-using Draravik.AndroidApp.UI;
 
 namespace Draravik.AndroidApp.Views
 {
@@ -14,7 +13,7 @@ namespace Draravik.AndroidApp.Views
         public AboutPopup(Context context, View parentView) : base(context, parentView, Resource.Layout.about, 0, 0)
         {
             ContentView!.FindViewById<AppCompatTextView>(Resource.Id.popup_heading)!.Text = Lang.AboutGame;
-            ContentView.FindViewById<AppCompatImageButton>(Resource.Id.close_button)!.ContentDescription = Lang.Close;
+            ContentView.FindViewById<AppCompatImageButton>(Resource.Id.closeButton)!.ContentDescription = Lang.Close;
             TextView tv = ContentView.FindViewById<TextView>(Resource.Id.about_tv)!;
             // LinkMovementMethod and a Spannable buffer are needed for links in the rich text to
             // respond to taps.

@@ -145,7 +145,7 @@ namespace Draravik.AndroidApp.Views
         private int GetInitialPan(PanMode pan)
         {
             int initialPan = 0;
-            if (pan == PanMode.Right && _currentBitmap != null)
+            if (pan == PanMode.FromRight && _currentBitmap != null)
             {
                 // Overflow past the view width. For example, a 1500 px wide scaled picture at
                 // scale 1.2 in a 1080 px view gives 1800 - 1080 = 720. Right starts at that offset
@@ -160,7 +160,7 @@ namespace Draravik.AndroidApp.Views
             switch (pan)
             {
                 case PanMode.None:
-                case PanMode.Right:
+                case PanMode.FromRight:
                     // Right ends at 0. Any other mode except None ends at the full overflow, the
                     // mirror of Right.
                     return 0;

@@ -44,7 +44,7 @@ namespace Draravik.AndroidApp.Views
         protected override void Showing()
         {
             var headingText = ContentView.FindViewById<AppCompatTextView>(Resource.Id.heading_text);
-            var closeButton = ContentView.FindViewById<AppCompatImageButton>(Resource.Id.close_button);
+            var closeButton = ContentView.FindViewById<AppCompatImageButton>(Resource.Id.closeButton);
             var mainText = ContentView.FindViewById<TextView>(Resource.Id.main_text);
 
             headingText.Text = Lang.BuyCompleteHeading;

@@ -25,11 +25,11 @@ namespace Draravik.AndroidApp.Views
         public ChangeLanguagePopup(Context context, View parentView) : base(context, parentView, Resource.Layout.change_language_popup, 0, (int)((ScreenUtil.HeightPixels - Constants.Margin) * 0.7))
         {
             ContentView.FindViewById<AppCompatTextView>(Resource.Id.change_language_title).Text = Lang.ChangeLanguage;
-            ContentView.FindViewById<AppCompatImageButton>(Resource.Id.change_language_popup_close_button).ContentDescription = Lang.Close;
+            ContentView.FindViewById<AppCompatImageButton>(Resource.Id.closeButton).ContentDescription = Lang.Close;
 
             var choicesContainer = ContentView.FindViewById<ConstraintLayout>(Resource.Id.change_language_popup_choices_container);
 
-            var englishChoice = new ChoiceButton(context, TextBoxType.NonChoice, Lang.English);
+            var englishChoice = new ChoiceButton(context, TextBoxType.Button, Lang.English);
             englishChoice.Gravity = GravityFlags.Center;
             var englishChoiceLayout = new ConstraintLayout.LayoutParams(englishChoice.LayoutParameters);
             // English sits above the center anchor and Danish below it, each 12dp away, so the
@@ -46,7 +46,7 @@ namespace Draravik.AndroidApp.Views
             };
             choicesContainer.AddView(englishChoice);
 
-            var danishChoice = new ChoiceButton(context, TextBoxType.NonChoice, Lang.Danish);
+            var danishChoice = new ChoiceButton(context, TextBoxType.Button, Lang.Danish);
             danishChoice.Gravity = GravityFlags.Center;
             var danishChoiceLayout = new ConstraintLayout.LayoutParams(danishChoice.LayoutParameters);
             danishChoiceLayout.TopToBottom = Resource.Id.change_language_popup_center;

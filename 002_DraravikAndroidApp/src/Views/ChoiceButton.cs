@@ -58,7 +58,7 @@ namespace Draravik.AndroidApp.Views
             var paddingTop = Constants.BoxPadding;
             var paddingBottom = Constants.BoxPadding;
 
-            if (_type == TextBoxType.Action)
+            if (_type == TextBoxType.ChoiceForward)
             {
                 var arrow = ResourcesCompat.GetDrawable(Resources, Resource.Drawable.story_box_arrow_right, null);
                 // SetCompoundDrawables needs explicit bounds; the right arrow is 10dp wide by 16dp
@@ -67,7 +67,7 @@ namespace Draravik.AndroidApp.Views
                 SetCompoundDrawables(null, null, arrow, null);
             }
 
-            if (_type == TextBoxType.BackNavigation)
+            if (_type == TextBoxType.ChoiceBack)
             {
                 var arrow = ResourcesCompat.GetDrawable(Resources, Resource.Drawable.story_box_arrow_left, null);
                 // The left bounds start at -5dp to pull the arrow 5dp toward the edge, with 8dp

@@ -107,7 +107,7 @@ namespace Draravik.AndroidApp.Views
             else
             {
                 ObjectAnimator.OfFloat(this, "alpha", 0f, 1f)
-                    .SetDuration(((Global)Android.App.Application.Context).UserSettings.GetChoiceFadeInTime())
+                    .SetDuration(((Global)Android.App.Application.Context).UserSettings.GetChoiceFadeInTimeMs())
                     .Start();
             }
         }
@@ -151,14 +151,14 @@ namespace Draravik.AndroidApp.Views
             {
                 level = choice.Level;
 
-                TextBoxType boxType = TextBoxType.ChoiceALightGreen;
+                TextBoxType boxType = TextBoxType.Choice;
                 if (choice.SubChoices.Count > 0)
                 {
-                    boxType = TextBoxType.ChoiceMainDarkGreen;
+                    boxType = TextBoxType.ChoiceForward;
                 }
                 else if (choice.IsBackNavigation)
                 {
-                    boxType = TextBoxType.ChoiceBackDarkBrown;
+                    boxType = TextBoxType.ChoiceBack;
                 }
 
                 ChoiceButton button = new ChoiceButton(Context, boxType, choice.Text, ScreenUtil.WidthPixels);
@@ -185,7 +185,7 @@ namespace Draravik.AndroidApp.Views
                 {
                     TapChoice(choice, (ChoiceButton)sender);
                 };
-                button.ContentDescription = boxType == TextBoxType.ChoiceBackDarkBrown ? $"{Lang.AccessibilityChoiceBack} {button.Text}" : $"{Lang.AccessibilityChoice} {button.Text}";
+                button.ContentDescription = boxType == TextBoxType.ChoiceBack ? $"{Lang.AccessibilityChoiceBack} {button.Text}" : $"{Lang.AccessibilityChoice} {button.Text}";
                 _choiceGrid.AddView(button);
                 previous = button;
                 count++;

@@ -7,7 +7,6 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using AndroidX.Core.Content;
 using AndroidX.Core.Content.Resources;
-using EvsaVex.Core.Model.League;
 using Draravik.AndroidApp.Shared;
 using Android.Util;
 
@@ -19,7 +18,7 @@ namespace Draravik.AndroidApp.Views
         public GenericPopup(Context context, View parentview, string heading, string message, int width = 0, int height = 0) 
             : base(context, parentview, Resource.Layout.popup_generic, width, height)
         {
-            var close = ContentView.FindViewById<AppCompatImageButton>(Resource.Id.popup_generic_btn_close);
+            var close = ContentView.FindViewById<AppCompatImageButton>(Resource.Id.closeButton);
             close.ContentDescription = Lang.Close;
             // The OK button is built in code and attached to the bottom of the content view; it
             // closes the popup the same way the close button does.

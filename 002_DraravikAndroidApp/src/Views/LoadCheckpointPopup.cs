@@ -7,7 +7,6 @@ namespace Draravik.AndroidApp.Views
     using Draravik.AndroidApp.Shared;
     using EvsaVex.Core.Model.Narratives;
     using AndroidX.AppCompat.Widget;
-    using EvsaVex.Core.Mobile.Storage;
     using EvsaVex.Core.Mobile;
 
     public class LoadCheckpointPopup : PopupBase
@@ -31,7 +30,7 @@ namespace Draravik.AndroidApp.Views
             foreach (var saveGame in Global.Storage.GetSaveGameList())
             {
                 // Column layout with text list
-                var button = new ChoiceButton(context, TextBoxType.LoadGame, saveGame.Name, -1);
+                var button = new ChoiceButton(context, TextBoxType.Button, saveGame.Name, -1);
                 var layout = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
                 layout.BottomMargin = Constants.ChoiceButtonSpacing;
                 button.LayoutParameters = layout;

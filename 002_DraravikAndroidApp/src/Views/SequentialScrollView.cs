@@ -248,7 +248,7 @@ namespace Draravik.AndroidApp.Views
         /// whenDone runs after the views are removed: at once on replay, otherwise after a 500 ms
         /// fade out.
         /// </summary>
-        public void Clear(bool isReplay, Action whenDone)
+        public void Clear(bool isReplay, System.Action whenDone)
         {
             if (isReplay)
             {

@@ -7,5 +7,6 @@ namespace EvsaVex.Core.Model.Narratives
     {
         Invisible = 0,
         Bar = 1,
+        Short = 2,
     }
 }

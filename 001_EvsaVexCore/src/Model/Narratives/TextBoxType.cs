@@ -23,5 +23,11 @@ namespace EvsaVex.Core.Model.Narratives
         SmallButton = 14,
         TinyButton = 15,
         IconButton = 16,
+        Mirth = 17,
+        Asura = 18,
+        Sweetheart = 19,
+        Yokai = 20,
+        Dim = 21,
+        AccessibilityBubble = 22,
     }
 }

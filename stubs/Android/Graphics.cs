@@ -1,0 +1,340 @@
+// Stand-in for the Android platform (Android.Graphics, Android.Graphics.Drawables, Android.Text,
+// Android.Util, Android.Net, Android.Media, Android.Resource): only the members the app calls.
+using System;
+using System.IO;
+using Android.Content;
+using Android.Host;
+using Java.Lang;
+
+namespace Android
+{
+    /// <summary>The framework's own resource ids.</summary>
+    public static class Resource
+    {
+        public static class Animation
+        {
+            public const int FadeIn = 17432576;
+            public const int FadeOut = 17432577;
+        }
+    }
+}
+
+namespace Android.Graphics
+{
+    public struct Color
+    {
+        private readonly int _argb;
+
+        public Color(int argb)
+        {
+            _argb = argb;
+        }
+
+        public Color(int r, int g, int b) : this(unchecked((int)0xff000000) | (r << 16) | (g << 8) | b)
+        {
+        }
+
+        public static Color Black => new Color(0, 0, 0);
+        public static Color White => new Color(255, 255, 255);
+        public static Color Gray => new Color(0x88, 0x88, 0x88);
+        public static Color Transparent => new Color(0);
+
+        public static Color Argb(int a, int r, int g, int b) => new Color((a << 24) | (r << 16) | (g << 8) | b);
+
+        public static Color Rgb(int r, int g, int b) => new Color(r, g, b);
+
+        public override string ToString() => "#" + _argb.ToString("x8");
+    }
+
+    public class Typeface : Java.Lang.Object
+    {
+    }
+
+    public enum TypefaceStyle
+    {
+        Normal = 0
+    }
+
+    public class Bitmap : Java.Lang.Object
+    {
+        public bool IsRecycled { get; private set; }
+        public int Density { get; set; }
+
+        public int GetScaledWidth(Util.DisplayMetrics metrics) => 0;
+
+        public int GetScaledHeight(Util.DisplayMetrics metrics) => 0;
+    }
+
+    public static class BitmapFactory
+    {
+        public static Bitmap DecodeFile(string pathName) => File.Exists(pathName) ? new Bitmap() : null;
+    }
+
+    public class Matrix : Java.Lang.Object
+    {
+        public void SetScale(float sx, float sy)
+        {
+        }
+    }
+
+    public class Rect : Java.Lang.Object
+    {
+        internal int Right { get; set; }
+
+        public int Width() => Right;
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        /// <summary>Every letter counts as ten pixels wide.</summary>
+        public void GetTextBounds(string text, int start, int end, Rect bounds) => bounds.Right = (end - start) * 10;
+    }
+}
+
+namespace Android.Graphics.Drawables
+{
+    public class Drawable : Java.Lang.Object
+    {
+        public void SetBounds(int left, int top, int right, int bottom)
+        {
+        }
+    }
+}
+
+namespace Android.Text
+{
+    public enum SpanTypes
+    {
+        ExclusiveExclusive = 33
+    }
+
+    public interface ISpanned : ICharSequence
+    {
+    }
+
+    [Flags]
+    public enum FromHtmlOptions
+    {
+        ModeLegacy = 0
+    }
+
+    public class SpannableString : Java.Lang.Object, ISpanned
+    {
+        private readonly string _text;
+
+        public SpannableString(string source)
+        {
+            _text = source;
+        }
+
+        public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags)
+        {
+        }
+
+        public override string ToString() => _text;
+    }
+
+    public static class Html
+    {
+        /// <summary>The text of the HTML, tags left out and line breaks kept.</summary>
+        public static ISpanned FromHtml(string source, FromHtmlOptions flags)
+        {
+            var text = System.Text.RegularExpressions.Regex.Replace(source ?? "", @"<br\s*/?>|</p>", "\n", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            text = System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "");
+            return new SpannableString(System.Net.WebUtility.HtmlDecode(text));
+        }
+    }
+}
+
+namespace Android.Text.Style
+{
+    public class ForegroundColorSpan : Java.Lang.Object
+    {
+        public ForegroundColorSpan(Graphics.Color color)
+        {
+        }
+    }
+}
+
+namespace Android.Text.Method
+{
+    public interface IMovementMethod
+    {
+    }
+
+    public class LinkMovementMethod : Java.Lang.Object, IMovementMethod
+    {
+    }
+}
+
+namespace Android.Util
+{
+    public enum ComplexUnitType
+    {
+        Px = 0,
+        Dip = 1,
+        Sp = 2
+    }
+
+    public interface IAttributeSet
+    {
+    }
+
+    /// <summary>One phone screen: 1080 x 2280 pixels at 440 dpi.</summary>
+    public class DisplayMetrics : Java.Lang.Object
+    {
+        public int WidthPixels { get; } = 1080;
+        public int HeightPixels { get; } = 2280;
+        public float Density { get; } = 2.75f;
+    }
+}
+
+namespace Android.Net
+{
+    public class Uri : Java.Lang.Object
+    {
+        private readonly string _text;
+
+        private Uri(string text)
+        {
+            _text = text;
+        }
+
+        public static Uri Parse(string uriString) => new Uri(uriString);
+
+        public static string Encode(string s) => System.Uri.EscapeDataString(s ?? "");
+
+        public override string ToString() => _text;
+    }
+
+    public class Network : Java.Lang.Object
+    {
+    }
+
+    public enum TransportType
+    {
+        Cellular = 0,
+        Wifi = 1,
+        Bluetooth = 2,
+        Ethernet = 3
+    }
+
+    public class NetworkCapabilities : Java.Lang.Object
+    {
+        public bool HasTransport(TransportType transportType) => transportType == TransportType.Wifi;
+    }
+
+    public class NetworkInfo : Java.Lang.Object
+    {
+        public bool IsConnected => Device.Online;
+    }
+
+    /// <summary>Online, over wifi, only when a content server address is set.</summary>
+    public class ConnectivityManager : Java.Lang.Object
+    {
+        public Network ActiveNetwork => Device.Online ? new Network() : null;
+
+        public NetworkCapabilities GetNetworkCapabilities(Network network) => network == null ? null : new NetworkCapabilities();
+
+        public NetworkInfo ActiveNetworkInfo => new NetworkInfo();
+    }
+}
+
+namespace Android.Media
+{
+    public enum AudioUsageKind
+    {
+        Game = 14
+    }
+
+    public enum AudioContentType
+    {
+        Unknown = 0
+    }
+
+    public class AudioAttributes : Java.Lang.Object
+    {
+        public class Builder : Java.Lang.Object
+        {
+            public Builder SetUsage(AudioUsageKind usage) => this;
+
+            public Builder SetContentType(AudioContentType contentType) => this;
+
+            public AudioAttributes Build() => new AudioAttributes();
+        }
+    }
+
+    /// <summary>
+    /// Plays nothing but keeps its state: a started track is playing until it is paused, stopped
+    /// or released, or, when it does not loop, until its (short) length has passed and it
+    /// completes. The host's log shows what is played.
+    /// </summary>
+    public class MediaPlayer : Java.Lang.Object
+    {
+        private string _source;
+        private int _playId;
+        private MediaPlayer _next;
+
+        public bool IsPlaying { get; private set; }
+
+        public event EventHandler Completion;
+
+        public void SetDataSource(Context context, Net.Uri uri) => SetDataSource(uri.ToString());
+
+        public void SetDataSource(string path) => _source = path;
+
+        public void SetAudioAttributes(AudioAttributes attributes)
+        {
+        }
+
+        public void Prepare()
+        {
+            if (_source == null)
+                throw new InvalidOperationException("IllegalStateException: no data source");
+        }
+
+        public void Start()
+        {
+            IsPlaying = true;
+            var id = ++_playId;
+            Device.Log("media: play " + _source);
+            OS.Looper.MainLooper.Enqueue(() =>
+            {
+                if (id != _playId || !IsPlaying)
+                    return;
+                IsPlaying = false;
+                Device.Log("media: completed " + _source);
+                _next?.Start();
+                Completion?.Invoke(this, EventArgs.Empty);
+            }, Device.TrackLengthMs);
+        }
+
+        public void Pause()
+        {
+            if (IsPlaying)
+                Device.Log("media: pause " + _source);
+            IsPlaying = false;
+            _playId++;
+        }
+
+        public void Stop()
+        {
+            if (IsPlaying)
+                Device.Log("media: stop " + _source);
+            IsPlaying = false;
+            _playId++;
+        }
+
+        public virtual void Release()
+        {
+            IsPlaying = false;
+            _playId++;
+        }
+
+        public virtual void SetVolume(float leftVolume, float rightVolume)
+        {
+        }
+
+        public void SetNextMediaPlayer(MediaPlayer next) => _next = next;
+    }
+}
