@@ -33,6 +33,9 @@ namespace Android.Host
         internal static AssetManager Assets { get; private set; }
         internal static PackageManager PackageManager { get; private set; }
 
+        /// <summary>The language the phone is set to.</summary>
+        public static string Language { get; set; } = "en";
+
         /// <summary>TalkBack's touch exploration; off unless the host turns it on.</summary>
         public static bool TouchExploration { get; set; }
 
@@ -54,7 +57,6 @@ namespace Android.Host
         {
             lock (LogLines)
                 LogLines.Add(line);
-            Console.Error.WriteLine(line);
         }
 
         /// <summary>Every log line since the last call.</summary>
@@ -87,6 +89,9 @@ namespace Android.Host
         /// </summary>
         public static void Start(Assembly app)
         {
+            Activities.Clear();
+            Popups.Clear();
+            Services.Clear();
             var folder = Path.GetDirectoryName(app.Location);
             Resources = new Resources(app, Path.Combine(folder, "Resources"));
             Assets = new AssetManager(Path.Combine(folder, "Assets"));
@@ -102,6 +107,43 @@ namespace Android.Host
 
         /// <summary>Runs the UI loop until the screen settles.</summary>
         public static void RunUntilIdle(int quietMs = 400, int maxMs = 30000) => Looper.MainLooper.RunUntilIdle(quietMs, maxMs);
+
+        /// <summary>Runs the UI loop for the given time, as a person waiting would.</summary>
+        public static void Wait(int ms)
+        {
+            var end = Looper.Now + ms;
+            while (Looper.Now < end)
+                Looper.MainLooper.RunUntilIdle((int)Math.Min(50, end - Looper.Now), (int)Math.Max(1, end - Looper.Now));
+        }
+
+        /// <summary>The root view an activity shows.</summary>
+        public static Views.View Root(Activity activity) => activity.ContentView;
+
+        /// <summary>The name of a view's id, or null when it has none from the app.</summary>
+        public static string IdName(Views.View view)
+        {
+            if (view.Id == -1)
+                return null;
+            try
+            {
+                return Resources.Name("id", view.Id);
+            }
+            catch (Resources.NotFoundException)
+            {
+                return null;
+            }
+        }
+
+        public static bool IsTappable(Views.View view) => view.HasClickHandler || view is CompoundButton;
+
+        /// <summary>The children on show: a view pager shows only its current page.</summary>
+        public static IEnumerable<Views.View> ShownChildren(Views.View view)
+        {
+            if (!(view is Views.ViewGroup group))
+                return new Views.View[0];
+            var children = group.Children.ToArray();
+            return view is AndroidX.ViewPager.Widget.ViewPager pager ? children.Where(pager.IsShowing) : children;
+        }
 
         /// <summary>The back key: a focusable popup closes first, else the activity handles it.</summary>
         public static void Back()

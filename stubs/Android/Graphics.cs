@@ -139,7 +139,7 @@ namespace Android.Text
         /// <summary>The text of the HTML, tags left out and line breaks kept.</summary>
         public static ISpanned FromHtml(string source, FromHtmlOptions flags)
         {
-            var text = System.Text.RegularExpressions.Regex.Replace(source ?? "", @"<br\s*/?>|</p>", "\n", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            var text = System.Text.RegularExpressions.Regex.Replace(source ?? "", @"<br\s*/?>|</p>|</h\d>", "\n", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             text = System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "");
             return new SpannableString(System.Net.WebUtility.HtmlDecode(text));
         }
@@ -295,6 +295,8 @@ namespace Android.Media
 
         public void Start()
         {
+            if (IsPlaying)
+                return;
             IsPlaying = true;
             var id = ++_playId;
             Device.Log("media: play " + _source);

@@ -45,7 +45,7 @@ namespace Java.Util
 {
     public class Locale
     {
-        public static Locale Default => new Locale { Language = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName is var l && l.Length == 2 ? l : "en" };
+        public static Locale Default => new Locale { Language = Android.Host.Device.Language };
 
         public string Language { get; private set; }
     }

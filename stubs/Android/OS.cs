@@ -82,9 +82,11 @@ namespace Android.OS
             }
         }
 
-        /// <summary>Makes the calling thread the UI thread.</summary>
+        /// <summary>Makes the calling thread the UI thread, with an empty queue.</summary>
         internal void Prepare()
         {
+            lock (_lock)
+                _queue.Clear();
             _thread = Thread.CurrentThread;
             SynchronizationContext.SetSynchronizationContext(new UiSynchronizationContext(this));
         }

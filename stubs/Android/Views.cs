@@ -192,7 +192,7 @@ namespace Android.Views
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
         /// <summary>A tap: the touch handler may refuse it, as a disabled view does.</summary>
-        internal bool PerformClick()
+        internal virtual bool PerformClick()
         {
             if (!Enabled || !OnTouchEvent(new MotionEvent(0, 0)))
                 return false;

@@ -220,6 +220,15 @@ namespace Android.Widget
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
 
+        /// <summary>A tap toggles the button.</summary>
+        internal override bool PerformClick()
+        {
+            if (!Enabled)
+                return false;
+            Checked = !Checked;
+            return base.PerformClick();
+        }
+
         public class CheckedChangeEventArgs : EventArgs
         {
             public CheckedChangeEventArgs(bool isChecked)
