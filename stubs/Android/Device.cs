@@ -155,6 +155,16 @@ namespace Android.Host
                 CurrentActivity?.OnBackPressed();
         }
 
+        /// <summary>The home key: the app goes to the background.</summary>
+        public static void Home() => CurrentActivity?.Pause();
+
+        /// <summary>The app comes back from the background.</summary>
+        public static void Return()
+        {
+            CurrentActivity?.Start();
+            CurrentActivity?.Resume();
+        }
+
         /// <summary>A tap on a view: false when the view refuses it.</summary>
         public static bool Tap(Views.View view) => view.PerformClick();
 

@@ -48,6 +48,14 @@ namespace AndroidHost
                     Device.Back();
                     result = null;
                     break;
+                case "home":
+                    Device.Home();
+                    result = null;
+                    break;
+                case "resume":
+                    Device.Return();
+                    result = null;
+                    break;
                 case "switch":
                     result = Switch(rest);
                     break;
@@ -61,7 +69,7 @@ namespace AndroidHost
                 case "notifications":
                     return string.Join(Environment.NewLine, Device.Notifications.DefaultIfEmpty("no notifications scheduled"));
                 default:
-                    return "commands: screen, tap <id|text>, back, switch <id> on|off, seek <id> <n>, wait <ms>, notifications, quit";
+                    return "commands: screen, tap <id|text>, back, home, resume, switch <id> on|off, seek <id> <n>, wait <ms>, notifications, quit";
             }
 
             Device.RunUntilIdle();
