@@ -295,7 +295,7 @@ namespace Draravik.AndroidApp.Views
                     // The selected text is shown as a ContentBox, placed where the button was, and
                     // the button itself is hidden.
                     var text = new Textbox() { Id = "na", Type = choice.BoxType, Effect = TextBoxEffect.None, ProcessedText = choice.SelectedText, AllowTapToContinue = false, AppendPauseBarSpace = false };
-                    var chosen = new ContentBox(context, text, ScreenUtil.WidthPixels);
+                    var chosen = new ContentBox(context, text, ScreenUtil.WidthPixels, false);
 
                     var parentLayout = (RelativeLayout)button.Parent;
                     var chosenLayout = new RelativeLayout.LayoutParams((ViewGroup.MarginLayoutParams)chosen.LayoutParameters);
