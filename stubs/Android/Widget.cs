@@ -1,6 +1,7 @@
 // Stand-in for the Android platform (Android.Widget): only the members the app calls. Views hold
 // their state; nothing is drawn.
 using System;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -390,14 +391,19 @@ namespace Android.Widget
                 Device.Resources.Name("style", AnimationStyle);
             IsShowing = true;
             Device.Popups.Add(this);
+            Device.Log("popup shown: " + GetType().Name);
         }
 
+        /// <summary>Closes the popup; the log keeps the texts it showed last.</summary>
         public void Dismiss()
         {
+            if (!IsShowing)
+                return;
             IsShowing = false;
             Device.Popups.Remove(this);
+            var texts = ContentView?.Traverse().OfType<TextView>().Select(t => t.Text).Where(t => t.Length > 0) ?? new string[0];
+            Device.Log("popup closed: " + GetType().Name + " \"" + string.Join(" | ", texts) + "\"");
         }
 
-        internal void RaiseTouchIntercepted(View.TouchEventArgs e) => TouchIntercepted?.Invoke(ContentView, e);
     }
 }

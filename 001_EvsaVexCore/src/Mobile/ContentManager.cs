@@ -13,7 +13,7 @@ namespace EvsaVex.Core.Mobile
     {
         HttpClient _httpClient;
 
-        const string RootUrl = "https://content.example/draravik/";
+        static string RootUrl => Environment.GetEnvironmentVariable("DRARAVIK_CONTENT_URL") ?? "https://content.example/draravik/";
         const string RootUrlSecondary = "https://content-mirror.example/draravik/";
         const string Token = "?sv=2018-03-28&sr=c&sig=YOUR_SAS_SIGNATURE&st=2019-06-24T08%3A01%3A27Z&se=2519-06-24T13%3A01%3A27Z&sp=rl";
 
