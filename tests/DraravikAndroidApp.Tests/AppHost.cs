@@ -24,5 +24,13 @@ namespace DraravikAndroidApp.Tests
         }
 
         public static string Documents(string data) => Path.Combine(data, "Documents");
+
+        /// <summary>The content server stand-in with the packages it is built with, or the given folder.</summary>
+        public static ContentServer.ContentServer Serve(string folder = null)
+        {
+            var server = ContentServer.ContentServer.Start(folder ?? ContentServer.ContentServer.BuiltPackages);
+            System.Environment.SetEnvironmentVariable("DRARAVIK_CONTENT_URL", server.Url);
+            return server;
+        }
     }
 }

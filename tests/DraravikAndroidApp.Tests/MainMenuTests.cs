@@ -33,7 +33,7 @@ namespace DraravikAndroidApp.Tests
             Assert.Contains("Language: en", screen);
             Assert.Contains("System: Android_API", screen);
             Assert.DoesNotContain("{", screen);
-            Assert.DoesNotContain("popup", phone.Command("tap closeButton"));
+            Assert.DoesNotContain("== popup", phone.Command("tap closeButton"));
         }
 
         [Fact]
@@ -57,7 +57,7 @@ namespace DraravikAndroidApp.Tests
             var screen = phone.Command("tap Dansk");
             Assert.Contains("#gogameButton \"Nyt spil\"", screen);
             Assert.Contains("#aboutButton \"Om spillet\"", screen);
-            Assert.DoesNotContain("popup", screen);
+            Assert.DoesNotContain("== popup", screen);
 
             Assert.Contains("#buyButton \"Køb hele fortællingen\"", AppHost.Start(data).Screen());
 

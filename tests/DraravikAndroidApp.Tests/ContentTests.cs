@@ -1,0 +1,91 @@
+using System.IO;
+using Xunit;
+
+namespace DraravikAndroidApp.Tests
+{
+    /// <summary>Starting, continuing and restoring games, with the story bundled and on the content server.</summary>
+    public class ContentTests
+    {
+        [Fact]
+        public void NewGameFetchesTheStoryAndOpensIt()
+        {
+            using var server = AppHost.Serve();
+            var phone = AppHost.Start();
+
+            var screen = phone.Command("tap gogameButton");
+            Assert.Contains("> popup closed: PopupBox \"Downloading the story... | Preparing the story...\"", screen);
+            Assert.Contains("== GameFlowActivity ==", screen);
+            Assert.Contains("\"The fire crackles. Night falls over the camp.\"", screen);
+        }
+
+        [Fact]
+        public void ContinueResumesWhereTheGameWas()
+        {
+            using var server = AppHost.Serve();
+            var phone = AppHost.Start();
+            phone.Command("tap gogameButton");
+            phone.Command("wait 2500");
+            phone.Command("tap ...");
+            phone.Command("tap Count your gold");
+
+            var menu = phone.Command("tap btnBackToMain");
+            Assert.Contains("#gogameButton \"Continue\"", menu);
+            var screen = phone.Command("tap Continue");
+            Assert.Contains("> analytics: Start game from current", screen);
+            Assert.Contains("\"You have 3 gold.\"", screen);
+            Assert.Contains("ChoiceButton \"Count your gold\"", phone.Command("tap ..."));
+        }
+
+        [Fact]
+        public void LoadCheckpointRestartsFromIt()
+        {
+            using var server = AppHost.Serve();
+            var phone = AppHost.Start();
+            phone.Command("tap gogameButton");
+            phone.Command("wait 2500");
+            phone.Command("tap ...");
+            phone.Command("tap Count your gold");
+            phone.Command("back");
+
+            Assert.Contains("ChoiceButton \"The camp\"", phone.Command("tap todoButton"));
+            phone.Command("tap The camp");
+            var screen = phone.Command("tap OK");
+            Assert.Contains("> analytics: Start game from camp", screen);
+            Assert.Contains("== GameFlowActivity ==", screen);
+            Assert.Contains("\"A map lies beside you.\"", screen);
+        }
+
+        [Fact]
+        public void NewerBaseVersionOnTheServerIsFetchedAndShown()
+        {
+            using var server = AppHost.Serve();
+            var phone = AppHost.Start();
+            phone.Command("tap gogameButton");
+            phone.Command("back");
+            phone.Command("tap todoButton");
+            phone.Command("tap The beginning");
+
+            var screen = phone.Command("tap OK");
+            Assert.Contains("> popup closed: PopupBox \"Downloading the story... | Updating the story...\"", screen);
+            Assert.Contains("\"The fire crackles. Snow falls over the camp.\"", screen);
+        }
+
+        [Fact]
+        public void ContentThatCantBeHadShowsTheErrorAndTheMenuComesBack()
+        {
+            var data = AppHost.NewDataFolder();
+            Directory.CreateDirectory(AppHost.Documents(data));
+            File.WriteAllText(Path.Combine(AppHost.Documents(data), "packs.json"), "[\"com.syrafen.draravik.fullcontent\"]");
+            using var server = AppHost.Serve(Directory.CreateDirectory(Path.Combine(data, "empty-server")).FullName);
+            var phone = AppHost.Start(data);
+
+            var screen = phone.Command("tap gogameButton");
+            Assert.Contains("> analytics: Download error", screen);
+            Assert.Contains("== popup PopupBox ==", screen);
+            Assert.Contains("Check your internet connection and try again.", screen);
+            screen = phone.Command("tap OK");
+            Assert.DoesNotContain("== popup", screen);
+            Assert.Contains("== MainActivity ==", screen);
+        }
+    }
+}
