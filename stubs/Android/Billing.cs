@@ -11,6 +11,9 @@ using Android.Content;
 using Android.Host;
 using Android.OS;
 
+// Only a test's own call adds a purchase to the store or takes the billing service away.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DraravikAndroidApp.Tests")]
+
 namespace Android.BillingClient.Api
 {
     public enum BillingResponseCode
