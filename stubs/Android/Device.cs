@@ -142,7 +142,14 @@ namespace Android.Host
             if (!(view is Views.ViewGroup group))
                 return new Views.View[0];
             var children = group.Children.ToArray();
-            return view is AndroidX.ViewPager.Widget.ViewPager pager ? children.Where(pager.IsShowing) : children;
+            if (view is AndroidX.ViewPager.Widget.ViewPager pager)
+                return children.Where(pager.IsShowing);
+
+            // A view placed sideways shows only while the scrolling around it brings it on screen.
+            var left = 0f;
+            for (var v = view; v != null; v = v.Parent as Views.View)
+                left += v.X - v.ScrollX;
+            return children.Where(c => left + c.X < Resources.DisplayMetrics.WidthPixels && left + c.X + Math.Max(1, c.Width) > 0);
         }
 
         /// <summary>The back key: a focusable popup closes first, else the activity handles it.</summary>

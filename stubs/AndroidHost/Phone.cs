@@ -165,15 +165,28 @@ namespace AndroidHost
                 roots.Add(Device.Root(Device.CurrentActivity));
             foreach (var root in roots)
             {
-                var views = Shown(root).ToList();
-                var match = views.FirstOrDefault(v => Device.IdName(v) == target)
-                    ?? views.FirstOrDefault(v => v is TextView tv && string.Equals(tv.Text.Trim(), target, StringComparison.OrdinalIgnoreCase))
-                    ?? views.FirstOrDefault(v => string.Equals(v.ContentDescription, target, StringComparison.OrdinalIgnoreCase));
+                // The newest view that reacts to a tap wins: an old echo of a choice may carry the
+                // same text as the choice on offer now.
+                var matches = Shown(root).Where(v => Device.IdName(v) == target
+                    || (v is TextView tv && string.Equals(tv.Text.Trim(), target, StringComparison.OrdinalIgnoreCase))
+                    || string.Equals(v.ContentDescription, target, StringComparison.OrdinalIgnoreCase)).ToList();
+                var match = matches.LastOrDefault(Reacts) ?? matches.LastOrDefault();
                 if (match != null)
                     return match;
             }
 
             return null;
+        }
+
+        private static bool Reacts(View view)
+        {
+            for (; view != null; view = view.Parent as View)
+            {
+                if (Device.IsTappable(view))
+                    return true;
+            }
+
+            return false;
         }
 
         private static IEnumerable<View> Shown(View view)

@@ -25,12 +25,49 @@ namespace DraravikAndroidApp.Tests
 
         public static string Documents(string data) => Path.Combine(data, "Documents");
 
-        /// <summary>The content server stand-in with the packages it is built with, or the given folder.</summary>
-        public static ContentServer.ContentServer Serve(string folder = null)
+        /// <summary>The content server stand-in with the packages it is built with, or the given folder; the phone is online while it runs.</summary>
+        public static IDisposable Serve(string folder = null)
         {
             var server = ContentServer.ContentServer.Start(folder ?? ContentServer.ContentServer.BuiltPackages);
-            System.Environment.SetEnvironmentVariable("DRARAVIK_CONTENT_URL", server.Url);
-            return server;
+            Environment.SetEnvironmentVariable("DRARAVIK_CONTENT_URL", server.Url);
+            return new Served(server);
+        }
+
+        /// <summary>Runs the command, then waits until the screen shows the expected text; returns all that was shown.</summary>
+        public static string Until(this Phone phone, string command, string expected, int seconds = 20)
+        {
+            var seen = phone.Command(command);
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!seen.Contains(expected) && DateTime.UtcNow < end)
+                seen += Environment.NewLine + phone.Command("wait 200");
+            Assert.Contains(expected, seen);
+            return seen;
+        }
+
+        /// <summary>A new game of the bundled story, played up to its first choices.</summary>
+        public static Phone StartGame(string data = null, bool talkback = false)
+        {
+            var phone = Start(data);
+            Device.TouchExploration = talkback;
+            phone.Until("tap gogameButton", "TextView \"An X marks the pass.\"\n    PauseBox \"...\"");
+            phone.Until("tap ...", "ChoiceButton \"Look around\"");
+            return phone;
+        }
+
+        private class Served : IDisposable
+        {
+            private readonly ContentServer.ContentServer _server;
+
+            public Served(ContentServer.ContentServer server)
+            {
+                _server = server;
+            }
+
+            public void Dispose()
+            {
+                _server.Dispose();
+                Environment.SetEnvironmentVariable("DRARAVIK_CONTENT_URL", null);
+            }
         }
     }
 }

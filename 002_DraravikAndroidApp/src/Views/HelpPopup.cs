@@ -98,7 +98,7 @@ namespace Draravik.AndroidApp.Views
             // as literal text.
             var helpTextStr = Lang.HelpText
                 .Replace("{version}", deviceUtil.GetAppVersion())
-                .Replace("{contentversion}", appLanguage)
+                .Replace("{contentversion}", deviceUtil.GetContentVersion(appLanguage))
                 .Replace("{os}", deviceUtil.GetOsVersion())
                 .Replace("{lang}", Global.UserSettings.Language);
             helpText.SetText(helpTextStr.ToRichText(), TextView.BufferType.Spannable);

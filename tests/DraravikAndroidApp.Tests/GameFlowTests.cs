@@ -1,0 +1,190 @@
+using System.IO;
+using Android.Host;
+using Xunit;
+
+namespace DraravikAndroidApp.Tests
+{
+    /// <summary>Playing the bundled story on the host: every narrative, the choices and the in-game buttons.</summary>
+    public class GameFlowTests
+    {
+        [Fact]
+        public void TextBoxesAndPausesPlayInTurn()
+        {
+            var phone = AppHost.Start();
+
+            var screen = phone.Until("tap gogameButton", "TextView \"An X marks the pass.\"");
+            Assert.Contains("TextView \"The fire crackles. Night falls over the camp.\"\n    PauseBox \"...\"", screen.Replace("\r", ""));
+            Assert.Contains("TextView \"The map shows the road north.\"", screen);
+            Assert.DoesNotContain("ChoiceButton", phone.Command("wait 1000"));
+            Assert.Contains("ChoiceButton \"Look around\"", phone.Until("tap ...", "ChoiceButton"));
+        }
+
+        [Fact]
+        public void NestedChoicesOpenGoBackAndAChoiceIsEchoed()
+        {
+            var phone = AppHost.StartGame();
+
+            var screen = phone.Command("tap Look around");
+            Assert.Contains("ChoiceButton \"Look at the fire\"", screen);
+            Assert.DoesNotContain("ChoiceButton \"Count your gold\"", screen);
+            screen = phone.Command("tap Look around");
+            Assert.Contains("ChoiceButton \"Count your gold\"", screen);
+            phone.Command("tap Look around");
+            screen = phone.Until("tap Look at the sky", "\"The stars are out.\"");
+            Assert.Contains("ContentBox [Look at the sky ]", screen);
+        }
+
+        [Fact]
+        public void ScoreShowsItsBubbleAndProfileNotificationsShowAndClear()
+        {
+            var phone = AppHost.StartGame();
+            Assert.Contains("ProfileButton #profileButton [Profile]\n    TextView \"Rested\"", phone.Command("screen").Replace("\r", ""));
+
+            var screen = LookAtTheFire(phone);
+            Assert.Contains("BubbleText \"Experience +1 (0/5)\"", screen);
+            Assert.Contains("TextView \"Training ↑\"", screen);
+            screen = LeaveTheCamp(phone);
+            Assert.DoesNotContain("Training ↑", screen.Substring(screen.LastIndexOf("== GameFlowActivity")));
+        }
+
+        [Fact]
+        public void SceneChangeClearsTheStageAndPlaysAndStopsSounds()
+        {
+            var phone = AppHost.StartGame();
+            LookAtTheFire(phone);
+
+            var screen = LeaveTheCamp(phone);
+            Assert.Contains("> media: stop ", screen);
+            Assert.Contains("steps.mp3", screen);
+            Assert.DoesNotContain("Night falls", screen.Substring(screen.LastIndexOf("== GameFlowActivity")));
+        }
+
+        [Fact]
+        public void RoadPromptsForThePurchaseAndARating()
+        {
+            var phone = AppHost.StartGame();
+            LookAtTheFire(phone);
+            LeaveTheCamp(phone);
+
+            var screen = phone.Until("tap scrollView", "== popup BuyFullPopup ==");
+            Assert.Contains("> intent: android.intent.action.VIEW market://details?id=com.evsavex.draravik", screen);
+            Assert.Contains("ChoiceButton \"Go back to the camp\"", phone.Until("tap No thanks", "Go back to the camp"));
+        }
+
+        private static string LookAtTheFire(AndroidHost.Phone phone)
+        {
+            phone.Command("tap Look around");
+            phone.Until("tap Look at the fire", "You feel braver.\"\n    PauseBox");
+            return phone.Until("tap ...", "ChoiceButton \"Look at the sky\"");
+        }
+
+        private static string LeaveTheCamp(AndroidHost.Phone phone)
+        {
+            phone.Until("tap Look around", "ChoiceButton \"Leave the camp\"");
+            return phone.Until("tap Leave the camp", "towards the pass.\"\n    PauseBox");
+        }
+
+        [Fact]
+        public void AboutChoiceOpensTheAboutPopup()
+        {
+            var phone = AppHost.StartGame();
+
+            Assert.Contains("== popup AboutPopup ==", phone.Until("tap About this story", "== popup"));
+        }
+
+        [Fact]
+        public void HintsPopupShowsHintsAndHelpAndSavesTheSwitch()
+        {
+            var data = AppHost.NewDataFolder();
+            var phone = AppHost.StartGame(data);
+
+            var screen = phone.Command("tap btnHints");
+            Assert.Contains("== popup HelpPopup ==", screen);
+            Assert.Contains("#showHints (off)", screen);
+            Assert.DoesNotContain("Look around the camp before you leave.", screen);
+            screen = phone.Command("switch showHints on");
+            Assert.Contains("#hintsText \"Look around the camp before you leave.\\n\\nSit by the fire", screen);
+            Assert.Contains("Content version: base:", phone.Command("tap helpButton"));
+            phone.Command("tap closeButton");
+            Assert.Contains("\"ShowHints\":true", File.ReadAllText(Path.Combine(AppHost.Documents(data), "settings.json")));
+        }
+
+        [Fact]
+        public void HintBubbleShowsWhenAHintIsDue()
+        {
+            var data = AppHost.NewDataFolder();
+            AppHost.Start(data).Command("screen");
+            File.WriteAllText(Path.Combine(AppHost.Documents(data), "settings.json"), "{\"Speed\":4,\"TextSize\":3,\"Sound\":true,\"Music\":true,\"ShowHints\":true,\"Language\":\"en\"}");
+            var phone = AppHost.StartGame(data);
+
+            var seen = "";
+            for (var i = 0; i < 9 && !seen.Contains("A hint is available"); i++)
+            {
+                seen += phone.Until("tap Count your gold", "gold.\"\n    PauseBox");
+                seen += phone.Until("tap ...", "ChoiceButton \"Count your gold\"");
+            }
+            Assert.Contains("BubbleText \"A hint is available\"", seen);
+        }
+
+        [Fact]
+        public void ProfilePopupShowsTheStatsAndTheTrainingHelp()
+        {
+            var phone = AppHost.StartGame();
+            phone.Command("tap Look around");
+            phone.Until("tap Look at the fire", "You feel braver.\"\n    PauseBox");
+
+            var screen = phone.Command("tap profileButton");
+            Assert.Contains("== popup ProfilePopup ==", screen);
+            Assert.Contains("#healthBar (60/100)", screen);
+            Assert.Contains("#expText \"Experience (+1)\"", screen);
+            Assert.Contains("Rest at a camp to train", phone.Command("tap expHelpButton"));
+        }
+
+        [Fact]
+        public void SettingsAreSavedAndApplied()
+        {
+            var data = AppHost.NewDataFolder();
+            var phone = AppHost.StartGame(data);
+
+            phone.Command("tap btnTopRight");
+            phone.Command("seek textspeed_seekbar 3");
+            phone.Command("seek textsize_seekbar 4");
+            phone.Command("switch music_switch off");
+            phone.Command("switch immersive_switch on");
+            var screen = phone.Until("tap closeButton", "ChoiceButton \"Look around\"");
+            Assert.Contains("TextView \"The fire crackles. Night falls over the camp.\"", screen);
+            var settings = File.ReadAllText(Path.Combine(AppHost.Documents(data), "settings.json"));
+            Assert.Contains("\"Speed\":4", settings);
+            Assert.Contains("\"TextSize\":5", settings);
+            Assert.Contains("\"Music\":false", settings);
+            Assert.Contains("\"ImmersiveMode\":true", settings);
+        }
+
+        [Fact]
+        public void BackToTheMenuSchedulesHintRemindersAndReturningCancelsThem()
+        {
+            var phone = AppHost.StartGame();
+
+            Assert.Contains("== MainActivity ==", phone.Command("tap btnBackToMain"));
+            var reminders = phone.Command("notifications");
+            Assert.Equal(3, reminders.Split('\n').Length);
+            Assert.Contains("Draravik is waiting: Look around the camp before you leave.", reminders);
+            Assert.Contains("Draravik is waiting: Count your gold before you set out.", reminders);
+            Assert.Contains("== GameFlowActivity ==", phone.Until("tap Continue", "ChoiceButton"));
+            Assert.Equal("no notifications scheduled", phone.Command("notifications"));
+            Assert.Contains("== MainActivity ==", phone.Command("back"));
+        }
+
+        [Fact]
+        public void WithTouchExplorationBubblesAreReadAsTextAndPausesWaitForATap()
+        {
+            var phone = AppHost.Start();
+            Device.TouchExploration = true;
+            phone.Until("tap gogameButton", "Night falls over the camp.\"\n    PauseBox");
+            Assert.DoesNotContain("A map lies beside you.", phone.Command("wait 2000"));
+
+            var screen = phone.Until("tap ...", "TextView \"Checkpoint reached \"\n    PauseBox");
+            Assert.DoesNotContain("BubbleText", screen);
+        }
+    }
+}
