@@ -242,9 +242,10 @@ namespace Android.Views
 
         public bool PerformAccessibilityAction(Accessibility.Action action, Bundle arguments) => true;
 
+        /// <summary>As on a device, events go out only while an accessibility service listens.</summary>
         public void SendAccessibilityEvent(Accessibility.EventTypes eventType)
         {
-            if (Parent is ViewGroup group)
+            if (Device.TouchExploration && Parent is ViewGroup group)
                 group.RequestSendAccessibilityEvent(this, new Accessibility.AccessibilityEvent(eventType));
         }
 

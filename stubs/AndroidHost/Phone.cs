@@ -84,7 +84,8 @@ namespace AndroidHost
             var activity = Device.CurrentActivity;
             if (activity == null)
                 return sb.Append("(the app has closed)").ToString();
-            sb.AppendLine("== " + activity.GetType().Name + " ==");
+            var immersive = activity.Window.DecorView.SystemUiVisibility != StatusBarVisibility.Visible ? " (immersive)" : "";
+            sb.AppendLine("== " + activity.GetType().Name + immersive + " ==");
             Print(sb, Device.Root(activity), 0);
             foreach (var popup in Device.Popups.ToArray())
             {

@@ -36,8 +36,17 @@ namespace DraravikAndroidApp.Tests
         /// <summary>Runs the command, then waits until the screen shows the expected text; returns all that was shown.</summary>
         public static string Until(this Phone phone, string command, string expected, int seconds = 20)
         {
-            var seen = phone.Command(command);
             var end = DateTime.UtcNow.AddSeconds(seconds);
+            var result = phone.Command(command);
+            var seen = result;
+            // A tap on something not on screen yet, or not listening yet, is tried again.
+            while ((result.StartsWith("nothing to tap") || result.Contains("does not react to a tap")) && DateTime.UtcNow < end)
+            {
+                seen += Environment.NewLine + phone.Command("wait 200");
+                result = phone.Command(command);
+                seen += Environment.NewLine + result;
+            }
+
             while (!seen.Contains(expected) && DateTime.UtcNow < end)
                 seen += Environment.NewLine + phone.Command("wait 200");
             Assert.Contains(expected, seen);

@@ -66,7 +66,7 @@ namespace DraravikAndroidApp.Tests
             LookAtTheFire(phone);
             LeaveTheCamp(phone);
 
-            var screen = phone.Until("tap scrollView", "== popup BuyFullPopup ==");
+            var screen = phone.Until("tap ...", "== popup BuyFullPopup ==");
             Assert.Contains("> intent: android.intent.action.VIEW market://details?id=com.evsavex.draravik", screen);
             Assert.Contains("ChoiceButton \"Go back to the camp\"", phone.Until("tap No thanks", "Go back to the camp"));
         }
@@ -81,7 +81,8 @@ namespace DraravikAndroidApp.Tests
         private static string LeaveTheCamp(AndroidHost.Phone phone)
         {
             phone.Until("tap Look around", "ChoiceButton \"Leave the camp\"");
-            return phone.Until("tap Leave the camp", "towards the pass.\"\n    PauseBox");
+            // The road waits for a tap on the story before it goes on.
+            return phone.Command("tap Leave the camp") + phone.Until("tap scrollView", "towards the pass.\"\n    PauseBox");
         }
 
         [Fact]
@@ -152,6 +153,7 @@ namespace DraravikAndroidApp.Tests
             phone.Command("switch music_switch off");
             phone.Command("switch immersive_switch on");
             var screen = phone.Until("tap closeButton", "ChoiceButton \"Look around\"");
+            Assert.Contains("== GameFlowActivity (immersive) ==", screen);
             Assert.Contains("TextView \"The fire crackles. Night falls over the camp.\"", screen);
             var settings = File.ReadAllText(Path.Combine(AppHost.Documents(data), "settings.json"));
             Assert.Contains("\"Speed\":4", settings);
