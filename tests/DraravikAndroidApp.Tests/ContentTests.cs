@@ -18,33 +18,32 @@ namespace DraravikAndroidApp.Tests
             Assert.Contains("\"The fire crackles. Night falls over the camp.\"", screen);
         }
 
+        private static AndroidHost.Phone CountGold()
+        {
+            var phone = AppHost.StartGame();
+            phone.Until("tap Count your gold", "You have 3 gold.\"\n    PauseBox");
+            return phone;
+        }
+
         [Fact]
         public void ContinueResumesWhereTheGameWas()
         {
             using var server = AppHost.Serve();
-            var phone = AppHost.Start();
-            phone.Command("tap gogameButton");
-            phone.Command("wait 2500");
-            phone.Command("tap ...");
-            phone.Command("tap Count your gold");
+            var phone = CountGold();
 
             var menu = phone.Command("tap btnBackToMain");
             Assert.Contains("#gogameButton \"Continue\"", menu);
             var screen = phone.Command("tap Continue");
             Assert.Contains("> analytics: Start game from current", screen);
             Assert.Contains("\"You have 3 gold.\"", screen);
-            Assert.Contains("ChoiceButton \"Count your gold\"", phone.Command("tap ..."));
+            phone.Until("tap ...", "ChoiceButton \"Count your gold\"");
         }
 
         [Fact]
         public void LoadCheckpointRestartsFromIt()
         {
             using var server = AppHost.Serve();
-            var phone = AppHost.Start();
-            phone.Command("tap gogameButton");
-            phone.Command("wait 2500");
-            phone.Command("tap ...");
-            phone.Command("tap Count your gold");
+            var phone = CountGold();
             phone.Command("back");
 
             Assert.Contains("ChoiceButton \"The camp\"", phone.Command("tap todoButton"));
