@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EvsaVex.Core;
+using EvsaVex.Core.Calculation;
+using EvsaVex.Core.Mobile;
+using EvsaVex.Core.Model;
+using EvsaVex.Core.Model.Actions;
+using EvsaVex.Core.Model.Narratives;
+using Xunit;
+using static EvsaVexCore.Tests.Build;
+
+namespace EvsaVexCore.Tests
+{
+    /// <summary>Flags, modifiers, items, round robins, tokens, the rendering queue and the audio manager.</summary>
+    public class EngineTests
+    {
+        private static Game Play(Story story, params FableAction[] actions)
+        {
+            var game = TestStorage.Write(story, Scene("start", actions.Append(Choices(Choice("x", "X", Text("x")))).ToArray())).NewGame();
+            game.Start();
+            return game;
+        }
+
+        private static object Eval(Game game, string expression) => new CalculationExpression(expression).Evaluate(game);
+
+        [Fact]
+        public void FlagsVariablesAndInlineRolls()
+        {
+            var game = Play(Story(),
+                new SetFlag { Key = "brave" },
+                new SetFlag { Key = "tired" },
+                new ResetFlag { Key = "tired" },
+                new SetVariable { Key = "gold", Value = "5" },
+                new DecrementVariable { Key = "gold", DecrementBy = "1 + 1" },
+                new RunInlineRoll { RollId = "r", Expression = "dice(1) + 2" });
+
+            Assert.Equal(true, Eval(game, "brave and not tired"));
+            Assert.Equal(3m, game.Variables.GetAsDecimal("gold"));
+            Assert.Equal(3m, game.Variables.GetAsDecimal("roll.r"));
+        }
+
+        [Fact]
+        public void ModifiersAddUpUntilRemoved()
+        {
+            var game = Play(Story(),
+                new SetModifier { ModifierId = "blessing", TargetId = "attack", Expression = "2" },
+                new SetModifier { ModifierId = "sword", TargetId = "attack", Expression = "1 + 1" },
+                new SetModifier { ModifierId = "sword", TargetId = "attack", Expression = "3" });
+
+            Assert.Equal(5m, new CalculationExpression("modifiers('attack', 'player')").EvaluateAsDecimal(game));
+            game.Choose(new RemoveModifier { ModifierId = "blessing" }.ExecuteOuter(game));
+            Assert.Equal(3m, new CalculationExpression("modifiers('attack', 'player')").EvaluateAsDecimal(game));
+        }
+
+        [Fact]
+        public void ItemsMoveIntoTheInventory()
+        {
+            var story = Story();
+            story.InitialItems.Add(new Item("lamp"));
+            story.InitialItems.Add(new Item("rope"));
+            story.InitialVariables["lamp.location"] = "start";
+            var game = Play(story, new SetItemLocation { ItemReference = "@lamp", Location = Constants.InventoryLocation });
+
+            Assert.Equal(new[] { "lamp" }, game.GetUserItems().Select(i => i.Id));
+            Assert.Equal(1m, new CalculationExpression("itemcount(@lamp)").EvaluateAsDecimal(game));
+            Assert.Equal(false, Eval(game, "itematlocation(@lamp, 'here')"));
+        }
+
+        [Fact]
+        public void RoundRobinTakesItsActionsInTurnAndCycles()
+        {
+            var story = Story();
+            story.Tree.Actions.Add(new RoundRobin { Id = "greeting", Repeat = RoundRobinRepeat.Cycle, Actions = { Text("Hello."), Text("Hi.") } });
+            var game = Play(story);
+
+            var said = Enumerable.Range(0, 3).Select(_ => game.Execute("greeting").Texts().Single()).ToArray();
+            Assert.Equal(new[] { "Hello.", "Hi.", "Hello." }, said);
+        }
+
+        [Fact]
+        public void TokensAndTranslatedScoreNames()
+        {
+            var story = Story();
+            story.Translations.Gold = "Gold";
+            var game = Play(story, new SetVariable { Key = "name", Value = "'rowan'" }, new SetVariable { Key = "gold", Value = "7" });
+
+            Assert.Equal("Rowan has 7 gold.", "{Name} has {gold} gold.".ReplaceTokens(game));
+            var bubble = new Score { Id = "pay", Key = "gold", DeltaExpression = "3" }.ExecuteOuter(game).Narratives.OfType<Bubble>().Single();
+            Assert.Equal("Gold +3", bubble.Text);
+        }
+
+        [Fact]
+        public void RenderingQueueRunsEachNarrativeAndRecordsProgress()
+        {
+            var storage = TestStorage.Write(Story(), Scene("start", Text("One."), Text("Two."), Choices(Choice("x", "X", Text("x")))));
+            var game = storage.NewGame();
+            var rendered = new List<object>();
+            var queue = new SequentialRenderingQueue(game, (n, replay) =>
+            {
+                rendered.Add(n);
+                return n is Textbox ? new Renderer(((Textbox)n).Id) : (INarrativeRenderer)new DummNarrativeRenderer();
+            });
+
+            var res = game.Start();
+            queue.Enqueue(res.Narratives.Select(n => new EnquedNarrative { Narrative = n }));
+            queue.Enqueue(new EnquedNarrative { Narrative = res.Choices });
+            queue.RenderNext();
+
+            Assert.Equal(3, rendered.Count);
+            Assert.Equal(res.Narratives.Select(n => n.Id), storage.LoadProgress("current"));
+        }
+
+        [Fact]
+        public void AudioManagerFollowsTheMusicAndEffectsSwitches()
+        {
+            var audio = new Audio();
+            audio.PlayBackgroundMusic("Theme.MP3", 1f, "music");
+            audio.PlaySound("step.mp3", 1f, "sfx", LoopMode.None);
+            audio.ApplyUserSettings(true, false);
+            audio.PlayBackgroundMusic("other.mp3", 1f, "music");
+            audio.Stop(onlyBackground: true);
+            audio.Pause();
+
+            Assert.Equal(new[] { "play theme.mp3 Cycle", "mute", "stop", "pause" }, audio.Tracks["music"].Calls);
+            Assert.Equal(new[] { "play step.mp3 None", "pause" }, audio.Tracks["sfx"].Calls);
+        }
+
+        private class Renderer : INarrativeRenderer
+        {
+            private readonly string _id;
+
+            public Renderer(string id)
+            {
+                _id = id;
+            }
+
+            public event EventHandler<string> Finished;
+
+            public void Run(bool isReplay) => Finished?.Invoke(this, _id);
+        }
+
+        private class Audio : FableAudioManager
+        {
+            public Dictionary<string, Track> Tracks { get; } = new Dictionary<string, Track>();
+
+            protected override AudioTrackHandler CreatePlayHandler(bool isBackgroundMusic)
+            {
+                var track = new Track(isBackgroundMusic);
+                Tracks[isBackgroundMusic ? "music" : "sfx"] = track;
+                return track;
+            }
+        }
+
+        private class Track : AudioTrackHandler
+        {
+            public Track(bool isBackgroundMusic) : base(isBackgroundMusic)
+            {
+            }
+
+            public List<string> Calls { get; } = new List<string>();
+
+            public override void Play(string filename, LoopMode loop = LoopMode.None, float volume = 1, ReplaceMode replace = ReplaceMode.Replace, int? fadeTime = null) => Calls.Add($"play {filename} {loop}");
+            public override void Stop(int fadeTime = 0, bool popQueueOnComplete = true) => Calls.Add("stop");
+            public override void Pause() => Calls.Add("pause");
+            public override void Resume() => Calls.Add("resume");
+            public override void Mute() => Calls.Add("mute");
+            public override void UnMute() => Calls.Add("unmute");
+        }
+    }
+}
