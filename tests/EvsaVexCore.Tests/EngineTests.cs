@@ -91,6 +91,27 @@ namespace EvsaVexCore.Tests
         }
 
         [Fact]
+        public void CombatRunsTurnsUntilOneSideIsDown()
+        {
+            var story = Story();
+            story.InitialCharacters.Add(new EvsaVex.Core.Model.Actions.Combat.Character("player") { IsPlayer = true });
+            story.InitialCharacters.Add(new EvsaVex.Core.Model.Actions.Combat.Character("wolf"));
+            foreach (var (key, value) in new[] { ("player.life", 10), ("player.life.currentmax", 10), ("player.dexterity", 9), ("wolf.life", 5), ("wolf.life.currentmax", 5), ("wolf.dexterity", 3) })
+                story.InitialVariables[key] = value;
+            var combat = new CombatAction { Id = "fight", PlayerWin = new ActionGroup(new FableAction[] { Text("The wolf flees.") }) };
+            combat.Combatants.Add(new EvsaVex.Core.Model.Actions.Combat.Combatant { CharacterId = "player", Team = "us", PrimaryItem = new Item("sword"),
+                Choices = Choices(Choice("strike", "Strike", new DecrementVariable { Key = "wolf.life", DecrementBy = "5" }, new EndTurn())) });
+            combat.Combatants.Add(new EvsaVex.Core.Model.Actions.Combat.Combatant { CharacterId = "wolf", Team = "them", PrimaryItem = new Item("teeth"),
+                Choices = Choices(Choice("bite", "Bite", new DecrementVariable { Key = "player.life", DecrementBy = "1" }, new EndTurn())) });
+            var game = TestStorage.Write(story, Scene("start", Text("A wolf!"), combat)).NewGame();
+
+            var res = game.Start();
+            Assert.True(game.Variables.GetAsBool("in_combat"));
+            Assert.Contains("The wolf flees.", game.Pick(res, "Strike").Texts());
+            Assert.False(game.Variables.GetAsBool("in_combat"));
+        }
+
+        [Fact]
         public void RenderingQueueRunsEachNarrativeAndRecordsProgress()
         {
             var storage = TestStorage.Write(Story(), Scene("start", Text("One."), Text("Two."), Choices(Choice("x", "X", Text("x")))));
