@@ -51,8 +51,6 @@ namespace Android.Host
 
         public static List<PopupWindow> Popups { get; } = new List<PopupWindow>();
 
-        public static Resources AppResources => Resources;
-
         public static void Log(string line)
         {
             lock (LogLines)

@@ -20,6 +20,23 @@ namespace DraravikAndroidApp.Tests
         }
 
         [Fact]
+        public void TextIsTypedAtSlowSpeedsAndShownAtOnceAtTheFastest()
+        {
+            long TimeToFirstText(int speed)
+            {
+                var data = AppHost.NewDataFolder();
+                Directory.CreateDirectory(AppHost.Documents(data));
+                File.WriteAllText(Path.Combine(AppHost.Documents(data), "settings.json"), "{\"Speed\":" + speed + ",\"TextSize\":3,\"Sound\":true,\"Music\":true,\"Language\":\"en\"}");
+                var phone = AppHost.Start(data);
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                phone.Until("tap gogameButton", "TextView \"A map lies beside you.\"");
+                return clock.ElapsedMilliseconds;
+            }
+
+            Assert.True(TimeToFirstText(1) - TimeToFirstText(4) > 1000);
+        }
+
+        [Fact]
         public void NestedChoicesOpenGoBackAndAChoiceIsEchoed()
         {
             var phone = AppHost.StartGame();
