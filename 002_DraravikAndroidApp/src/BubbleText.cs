@@ -113,8 +113,7 @@ namespace Draravik.AndroidApp
             hide.SetInterpolator(new DecelerateInterpolator());
 
             animatorSet.PlayTogether(alpha, popX, popY, unpopX, unpopY, movey, hide);
-            // The bubble is detached from _profileButton only when the whole set ends; this
-            // assumes the bubble was added as a child of that view.
+            // The bubble is detached from the layout it was added to only when the whole set ends.
             animatorSet.AnimationEnd += Animation_AnimationEnd;
 
             animatorSet.Start();
@@ -147,7 +146,7 @@ namespace Draravik.AndroidApp
 
         private void Animation_AnimationEnd(object sender, EventArgs e)
         {
-            _profileButton.RemoveView(this);
+            (Parent as ViewGroup)?.RemoveView(this);
         }
     }
 }
