@@ -279,7 +279,14 @@ namespace Android.Media
 
         public event EventHandler Completion;
 
-        public void SetDataSource(Context context, Net.Uri uri) => SetDataSource(uri.ToString());
+        /// <summary>An android.resource URI must name a raw resource of the app.</summary>
+        public void SetDataSource(Context context, Net.Uri uri)
+        {
+            var text = uri.ToString();
+            if (text.StartsWith("android.resource://", StringComparison.OrdinalIgnoreCase))
+                Device.Resources.File("raw", int.Parse(text.Substring(text.LastIndexOf('/') + 1)));
+            _source = text;
+        }
 
         public void SetDataSource(string path) => _source = path;
 
@@ -287,10 +294,13 @@ namespace Android.Media
         {
         }
 
+        /// <summary>Fails, as on a device, when there is no source or its file is missing.</summary>
         public void Prepare()
         {
             if (_source == null)
                 throw new InvalidOperationException("IllegalStateException: no data source");
+            if (!_source.Contains("://") && !File.Exists(_source))
+                throw new IOException("Prepare failed: no file " + _source);
         }
 
         public void Start()
