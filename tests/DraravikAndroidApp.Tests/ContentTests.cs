@@ -26,6 +26,16 @@ namespace DraravikAndroidApp.Tests
         }
 
         [Fact]
+        public void DanishPhonePlaysTheDanishStory()
+        {
+            var phone = AppHost.Start(language: "da");
+
+            var screen = phone.Until("tap gogameButton", "TextView \"Kortet viser vejen mod nord.\"");
+            Assert.Contains("TextView \"Ilden knitrer. Natten falder over lejren.\"", screen);
+            Assert.Contains("BubbleText \"Checkpoint nået\"", screen);
+        }
+
+        [Fact]
         public void ContinueResumesWhereTheGameWas()
         {
             using var server = AppHost.Serve();
