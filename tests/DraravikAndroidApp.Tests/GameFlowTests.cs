@@ -77,6 +77,36 @@ namespace DraravikAndroidApp.Tests
         }
 
         [Fact]
+        public void AudioQueuesLoopsAndFadesOut()
+        {
+            var data = AppHost.NewDataFolder();
+            var phone = AppHost.Start(data);
+            foreach (var name in new[] { "a.mp3", "b.mp3", "loop.mp3" })
+                File.WriteAllText(Path.Combine(data, ".local", "share", name), "");
+            var audio = ((Draravik.AndroidApp.Shared.Global)Device.Application).Audio;
+            Device.TrackLengthMs = 300;
+            try
+            {
+                audio.PlaySound("a.mp3", 1f, "sfx", EvsaVex.Core.Model.Narratives.LoopMode.None);
+                audio.PlaySound("b.mp3", 1f, "sfx", EvsaVex.Core.Model.Narratives.LoopMode.None, EvsaVex.Core.Model.Narratives.ReplaceMode.Queue);
+                audio.PlayBackgroundMusic("loop.mp3", 1f, "story-music");
+                Device.Wait(1000);
+                var log = string.Join("\n", Device.TakeLog());
+                var folder = Path.Combine(data, ".local", "share");
+                Assert.Contains($"completed {folder}/a.mp3\nmedia: play {folder}/b.mp3", log);
+                Assert.Contains($"completed {folder}/loop.mp3\nmedia: play {folder}/loop.mp3", log);
+
+                audio.Stop("story-music", 300);
+                Device.Wait(1000);
+                Assert.Contains($"media: stop {folder}/loop.mp3", string.Join("\n", Device.TakeLog()));
+            }
+            finally
+            {
+                Device.TrackLengthMs = 180000;
+            }
+        }
+
+        [Fact]
         public void RoadPromptsForThePurchaseAndARating()
         {
             var phone = AppHost.StartGame();

@@ -16,7 +16,7 @@ namespace Draravik.AndroidApp.Shared
 
         public bool ShouldLoop { get; set; }
 
-        public bool PopQueueOnComplete { get; set; }
+        public bool PopQueueOnComplete { get; set; } = true;
 
         public bool Released { get; private set; }
 
