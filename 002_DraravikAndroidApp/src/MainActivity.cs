@@ -30,6 +30,7 @@ namespace Draravik.AndroidApp
         ConstraintLayout _baseLayout;
         bool _existingGame;
         BuyFullPopup _buyPopup;
+        ObjectAnimator _fadeOut;
         
         /// <summary>
         /// Forwarded to Xamarin.Essentials so permission requests made through it complete.
@@ -396,14 +397,16 @@ namespace Draravik.AndroidApp
         {
             ((Global)global::Android.App.Application.Context).Audio.Stop();
             var fadeValues = new float[] { 1, 0 };
-            var holder = ObjectAnimator.OfFloat(_baseLayout, "alpha", fadeValues);
-            holder.SetDuration(300);
-            holder.Start();
+            _fadeOut = ObjectAnimator.OfFloat(_baseLayout, "alpha", fadeValues);
+            _fadeOut.SetDuration(300);
+            _fadeOut.Start();
         }
 
         private void FadeIn()
         {
             ((Global)global::Android.App.Application.Context).Audio.Resume();
+            // A fade-out still running would otherwise end after this and leave the menu hidden.
+            _fadeOut?.Cancel();
             var fadeValues = new float[] { 0, 1 };
             var holder = ObjectAnimator.OfFloat(_baseLayout, "alpha", fadeValues);
 

@@ -36,15 +36,31 @@ namespace Android.Animation
 
         public void Start() => Start(0);
 
+        private int _runs;
+        private bool _running;
+
         /// <summary>Starts after an extra delay; the end values and AnimationEnd come at the end.</summary>
         internal virtual void Start(long extraDelay)
         {
-            Looper.MainLooper.Enqueue(End, extraDelay + TotalTime);
+            var run = ++_runs;
+            _running = true;
+            Looper.MainLooper.Enqueue(() =>
+            {
+                // An end that belongs to a cancelled or restarted run does nothing.
+                if (run != _runs || !_running)
+                    return;
+                _running = false;
+                ApplyEndValue();
+                AnimationEnd?.Invoke(this, EventArgs.Empty);
+            }, extraDelay + TotalTime);
         }
 
-        protected void End()
+        /// <summary>Stops where it is, without its end values; AnimationEnd comes at once.</summary>
+        public void Cancel()
         {
-            ApplyEndValue();
+            if (!_running)
+                return;
+            _running = false;
             AnimationEnd?.Invoke(this, EventArgs.Empty);
         }
 

@@ -66,6 +66,7 @@ namespace Android.OS
         private readonly List<(long due, long order, Action action)> _queue = new List<(long, long, Action)>();
         private long _order;
         private Thread _thread;
+        private int _asyncOperations;
 
         public static Looper MainLooper { get; } = new Looper();
 
@@ -87,6 +88,7 @@ namespace Android.OS
         {
             lock (_lock)
                 _queue.Clear();
+            _asyncOperations = 0;
             _thread = Thread.CurrentThread;
             SynchronizationContext.SetSynchronizationContext(new UiSynchronizationContext(this));
         }
@@ -124,7 +126,8 @@ namespace Android.OS
                         var firstDue = long.MaxValue;
                         foreach (var item in _queue)
                             firstDue = Math.Min(firstDue, item.due);
-                        if (firstDue - now > quietMs && now - lastWork >= quietMs)
+                        // Idle: nothing due soon and no async handler (e.g. an awaited download) still running.
+                        if (firstDue - now > quietMs && now - lastWork >= quietMs && Volatile.Read(ref _asyncOperations) == 0)
                             return;
                         wait = Math.Max(1, Math.Min(firstDue - now, 20));
                         Monitor.Wait(_lock, (int)wait);
@@ -159,6 +162,14 @@ namespace Android.OS
             }
 
             public override SynchronizationContext CreateCopy() => this;
+
+            public override void OperationStarted() => Interlocked.Increment(ref _looper._asyncOperations);
+
+            public override void OperationCompleted()
+            {
+                Interlocked.Decrement(ref _looper._asyncOperations);
+                _looper.Enqueue(() => { }, 0);
+            }
         }
     }
 }

@@ -95,6 +95,7 @@ namespace DraravikAndroidApp.Tests
             screen = phone.Command("tap OK");
             Assert.DoesNotContain("== popup", screen);
             Assert.Contains("== MainActivity ==", screen);
+            Assert.DoesNotContain("(transparent)", screen);
         }
     }
 }
