@@ -30,9 +30,9 @@ namespace DraravikAndroidApp.Tests
         {
             var phone = AppHost.Start(language: "da");
 
-            var screen = phone.Until("tap gogameButton", "TextView \"Kortet viser vejen mod nord.\"");
+            var screen = phone.Until("tap gogameButton", "BubbleText \"Checkpoint nået\"");
             Assert.Contains("TextView \"Ilden knitrer. Natten falder over lejren.\"", screen);
-            Assert.Contains("BubbleText \"Checkpoint nået\"", screen);
+            Assert.Contains("TextView \"Kortet viser vejen mod nord.\"", screen);
         }
 
         [Fact]
