@@ -224,15 +224,13 @@ namespace Android.Views
         {
         }
 
-        public bool Post(Action action)
-        {
-            Looper.MainLooper.Enqueue(action, 0);
-            return true;
-        }
+        public bool Post(Action action) => PostDelayed(action, 0);
 
+        /// <summary>As on a device, a view of an activity that is gone no longer runs what is posted to it.</summary>
         public bool PostDelayed(Action action, long delayMillis)
         {
-            Looper.MainLooper.Enqueue(action, delayMillis);
+            if (!(Context is Android.App.Activity activity) || Device.Activities.Contains(activity))
+                Looper.MainLooper.Enqueue(action, delayMillis);
             return true;
         }
 
