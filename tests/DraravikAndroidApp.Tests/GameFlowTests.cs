@@ -29,11 +29,14 @@ namespace DraravikAndroidApp.Tests
                 File.WriteAllText(Path.Combine(AppHost.Documents(data), "settings.json"), "{\"Speed\":" + speed + ",\"TextSize\":3,\"Sound\":true,\"Music\":true,\"Language\":\"en\"}");
                 var phone = AppHost.Start(data);
                 var clock = System.Diagnostics.Stopwatch.StartNew();
-                phone.Until("tap gogameButton", "TextView \"A map lies beside you.\"");
+                phone.Until("tap gogameButton", "TextView \"An X marks the pass.\"\n    PauseBox");
                 return clock.ElapsedMilliseconds;
             }
 
-            Assert.True(TimeToFirstText(1) - TimeToFirstText(4) > 1000);
+            // About 120 letters: typed one by one they take seconds at speed 1, at speed 4 none.
+            var slow = TimeToFirstText(1);
+            var fast = TimeToFirstText(4);
+            Assert.True(slow - fast > 1000, $"speed 1 took {slow} ms, speed 4 {fast} ms");
         }
 
         [Fact]
