@@ -23,8 +23,6 @@ namespace Java.Lang
 
         public static explicit operator int(Object value) => Convert.ToInt32(value._value);
 
-        internal object Value => _value;
-
         public override bool Equals(object obj) => obj is Object o && _value != null ? Equals(_value, o._value) : ReferenceEquals(this, obj);
 
         public override int GetHashCode() => _value?.GetHashCode() ?? base.GetHashCode();

@@ -132,9 +132,7 @@ namespace AndroidHost
             var view = Find(target);
             if (view == null)
                 return "nothing to tap called '" + target + "'";
-            // As a touch does, the tap goes to the first view on the way up that handles it.
-            while (view != null && !Device.IsTappable(view))
-                view = view.Parent as View;
+            view = Handler(view);
             if (view == null)
                 return "'" + target + "' does not react to a tap";
             return Device.Tap(view) ? null : "'" + target + "' refused the tap";
@@ -171,7 +169,7 @@ namespace AndroidHost
                 var matches = Shown(root).Where(v => Device.IdName(v) == target
                     || (v is TextView tv && string.Equals(tv.Text.Trim(), target, StringComparison.OrdinalIgnoreCase))
                     || string.Equals(v.ContentDescription, target, StringComparison.OrdinalIgnoreCase)).ToList();
-                var match = matches.LastOrDefault(Reacts) ?? matches.LastOrDefault();
+                var match = matches.LastOrDefault(v => Handler(v) != null) ?? matches.LastOrDefault();
                 if (match != null)
                     return match;
             }
@@ -179,15 +177,12 @@ namespace AndroidHost
             return null;
         }
 
-        private static bool Reacts(View view)
+        /// <summary>As a touch does, a tap goes to the first view on the way up that handles it.</summary>
+        private static View Handler(View view)
         {
-            for (; view != null; view = view.Parent as View)
-            {
-                if (Device.IsTappable(view))
-                    return true;
-            }
-
-            return false;
+            while (view != null && !Device.IsTappable(view))
+                view = view.Parent as View;
+            return view;
         }
 
         private static IEnumerable<View> Shown(View view)
