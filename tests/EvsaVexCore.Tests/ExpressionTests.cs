@@ -59,6 +59,7 @@ namespace EvsaVexCore.Tests
         [InlineData("unknown(1)")]
         [InlineData("[missing] = 1")]
         [InlineData("1 $ 2")]
+        [InlineData("7 / 0")]
         public void BrokenExpressionsThrow(string text)
         {
             Assert.Throws<ExpressiveException>(() => Eval(text));

@@ -62,6 +62,22 @@ namespace EvsaVexCore.Tests
         }
 
         [Fact]
+        public void ScoresClampedAtZeroReportTheChangeApplied()
+        {
+            var storage = TestStorage.Write(Story(), Scene("start",
+                new SetVariable { Key = "stamina", Value = "2" },
+                new SetVariable { Key = "stamina.currentmax", Value = "10" },
+                new DecrementScore { Id = "hit", Key = "stamina", DecrementBy = "5" },
+                new Score { Id = "drain", Key = "stamina", DeltaExpression = "-4" },
+                Choices(Choice("x", "X", Text("x")))));
+            var game = storage.NewGame();
+
+            var bubble = game.Start().Narratives.OfType<Bubble>().Single();
+            Assert.Equal(0m, game.Variables.GetAsDecimal("stamina"));
+            Assert.Equal("stamina -2", bubble.Text);
+        }
+
+        [Fact]
         public void NestedVisitsReturnInOrderAfterASaveAndRestore()
         {
             var storage = TestStorage.Write(Story(), Scene("start",

@@ -28,10 +28,13 @@ namespace EvsaVex.Core.Expressive.Helpers
         }
 
         /// <summary>
-        ///     Two whole numbers divide as doubles, so 1 / 3 is a fraction.
+        ///     Two whole numbers divide as doubles, so 1 / 3 is a fraction. A zero divisor is an
+        ///     expression error.
         /// </summary>
         internal static object Divide(object a, object b)
         {
+            if (IsNumber(b) && Convert.ToDouble(ToNumber(b), CultureInfo.InvariantCulture) == 0)
+                throw new Exceptions.ExpressiveException("Division by zero.");
             return Apply(a, b, null, (x, y) => x / y, (x, y) => x / y);
         }
 
@@ -57,11 +60,6 @@ namespace EvsaVex.Core.Expressive.Helpers
                 case decimal _:
                 case double _:
                     return value;
-                case float f:
-                    return (double)f;
-                case short _:
-                case byte _:
-                    return Convert.ToInt32(value);
                 case string s:
                     if (int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i)) return i;
                     if (long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var l)) return l;

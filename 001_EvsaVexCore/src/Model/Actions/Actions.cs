@@ -325,7 +325,7 @@ namespace EvsaVex.Core.Model.Actions
 
                 if (newValue < 0)
                 {
-                    delta += newValue;
+                    delta -= newValue;
                     newValue = 0;
                 }
 
