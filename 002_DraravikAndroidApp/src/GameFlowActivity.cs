@@ -386,7 +386,7 @@ namespace Draravik.AndroidApp
                         {
                             // A choice with no actions enqueues nothing, and the game is not
                             // advanced.
-                            if (choiceMade.Actions.Any())
+                            if (choiceMade.ResolveActions(_game).Any())
                                 EnqueueChoiceResult(_game.Choose(choiceMade.ExecuteOuter(_game)));
                         })), _lastSubChoicePath);
 
@@ -442,8 +442,8 @@ namespace Draravik.AndroidApp
 
         private bool HandleHints()
         {
-            // Hints are counted only when the game settings turn them on.
-            if (!_game.Settings.ShowHints) return false;
+            // Hints are counted only when the user settings turn them on.
+            if (!((Global) Application).UserSettings.ShowHints) return false;
             return HintsHelper.CountUpHints(_game.Execute("hints"), _game);
         }
     }

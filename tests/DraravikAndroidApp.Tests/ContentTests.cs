@@ -53,15 +53,16 @@ namespace DraravikAndroidApp.Tests
         public void LoadCheckpointRestartsFromIt()
         {
             using var server = AppHost.Serve();
-            var phone = CountGold();
+            var phone = AppHost.StartGame();
+            GameFlowTests.LookAtTheFire(phone);
+            GameFlowTests.LeaveTheCamp(phone);
             phone.Command("back");
 
             Assert.Contains("ChoiceButton \"The camp\"", phone.Command("tap todoButton"));
             phone.Command("tap The camp");
-            var screen = phone.Command("tap OK");
+            var screen = phone.Until("tap OK", "\"A map lies beside you.\"");
             Assert.Contains("> analytics: Start game from camp", screen);
-            Assert.Contains("== GameFlowActivity ==", screen);
-            Assert.Contains("\"A map lies beside you.\"", screen);
+            Assert.DoesNotContain("towards the pass.", screen);
         }
 
         [Fact]

@@ -72,6 +72,7 @@ namespace DraravikAndroidApp.Tests
         {
             var phone = AppHost.StartGame();
             LookAtTheFire(phone);
+            phone.Command("tap Look around");
 
             var screen = LeaveTheCamp(phone);
             Assert.Contains("> media: stop ", screen);
@@ -121,14 +122,14 @@ namespace DraravikAndroidApp.Tests
             Assert.Contains("ChoiceButton \"Go back to the camp\"", phone.Until("tap No thanks", "Go back to the camp"));
         }
 
-        private static string LookAtTheFire(AndroidHost.Phone phone)
+        internal static string LookAtTheFire(AndroidHost.Phone phone)
         {
             phone.Command("tap Look around");
             phone.Until("tap Look at the fire", "You feel braver.\"\n    PauseBox");
             return phone.Until("tap ...", "ChoiceButton \"Look at the sky\"");
         }
 
-        private static string LeaveTheCamp(AndroidHost.Phone phone)
+        internal static string LeaveTheCamp(AndroidHost.Phone phone)
         {
             phone.Until("tap Look around", "ChoiceButton \"Leave the camp\"");
             // The road waits for a tap on the story before it goes on.
@@ -163,10 +164,13 @@ namespace DraravikAndroidApp.Tests
         [Fact]
         public void HintBubbleShowsWhenAHintIsDue()
         {
-            var data = AppHost.NewDataFolder();
-            AppHost.Start(data).Command("screen");
-            File.WriteAllText(Path.Combine(AppHost.Documents(data), "settings.json"), "{\"Speed\":4,\"TextSize\":3,\"Sound\":true,\"Music\":true,\"ShowHints\":true,\"Language\":\"en\"}");
-            var phone = AppHost.StartGame(data);
+            var phone = AppHost.StartGame();
+            phone.Command("tap btnHints");
+            phone.Command("switch showHints on");
+            phone.Command("tap closeButton");
+            // The hints on show when the popup opens count as seen: the bubble comes for the next.
+            LookAtTheFire(phone);
+            phone.Command("tap Look around");
 
             var seen = "";
             for (var i = 0; i < 9 && !seen.Contains("A hint is available"); i++)
