@@ -126,7 +126,7 @@ namespace Draravik.AndroidApp
         }
 
         /// <summary>
-        /// Happy bubbles set a green alert and all other types a red one; the alert is animated
+        /// Green bubbles set a green alert and all other types a red one; the alert is animated
         /// only when this is not a replay.
         /// </summary>
         private void ProfileIconUpdate(bool isReplay)

@@ -117,7 +117,9 @@ namespace AndroidX.Core.View
 
     public static class ViewCompat
     {
-        /// <summary>As the first layout pass does, the listener gets the window insets once, soon after.</summary>
+        /// <summary>
+        /// As the first layout pass does, the listener gets the window insets once, soon after.
+        /// </summary>
         public static void SetOnApplyWindowInsetsListener(Android.Views.View v, IOnApplyWindowInsetsListener listener)
         {
             Looper.MainLooper.Enqueue(() => listener.OnApplyWindowInsets(v, new WindowInsetsCompat()), 0);
@@ -130,14 +132,6 @@ namespace AndroidX.Core.View
             if (v is ViewGroup group)
                 group.AccessibilityEventFilter = (child, e) => @delegate.OnRequestSendAccessibilityEvent(group, child, e);
         }
-    }
-}
-
-namespace AndroidX.Core.Content
-{
-    public static class ContextCompat
-    {
-        public static Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id);
     }
 }
 
@@ -170,7 +164,9 @@ namespace AndroidX.ViewPager.Widget
         public abstract bool IsViewFromObject(Android.Views.View view, Java.Lang.Object @object);
     }
 
-    /// <summary>Shows one page at a time: the child that the adapter gives for the current item.</summary>
+    /// <summary>
+    /// Shows one page at a time: the child that the adapter gives for the current item.
+    /// </summary>
     public class ViewPager : ViewGroup
     {
         private PagerAdapter _adapter;
@@ -207,7 +203,9 @@ namespace AndroidX.ViewPager.Widget
 
         public event EventHandler<PageSelectedEventArgs> PageSelected;
 
-        /// <summary>Whether a child is the page on show; without an adapter every child shows.</summary>
+        /// <summary>
+        /// Whether a child is the page on show; without an adapter every child shows.
+        /// </summary>
         internal bool IsShowing(Android.Views.View child)
         {
             return _adapter == null || _currentItem >= _items.Count || _adapter.IsViewFromObject(child, _items[_currentItem]);

@@ -31,7 +31,9 @@ namespace Android.Animation
         {
         }
 
-        /// <summary>Delay plus duration: how long after Start() the animation ends.</summary>
+        /// <summary>
+        /// Delay plus duration: how long after Start() the animation ends.
+        /// </summary>
         internal virtual long TotalTime => StartDelay + (Duration ?? 300);
 
         public void Start() => Start(0);
@@ -39,7 +41,9 @@ namespace Android.Animation
         private int _runs;
         private bool _running;
 
-        /// <summary>Starts after an extra delay; the end values and AnimationEnd come at the end.</summary>
+        /// <summary>
+        /// Starts after an extra delay; the end values and AnimationEnd come at the end.
+        /// </summary>
         internal virtual void Start(long extraDelay)
         {
             var run = ++_runs;
@@ -55,7 +59,9 @@ namespace Android.Animation
             }, extraDelay + TotalTime);
         }
 
-        /// <summary>Stops where it is, without its end values; AnimationEnd comes at once.</summary>
+        /// <summary>
+        /// Stops where it is, without its end values; AnimationEnd comes at once.
+        /// </summary>
         public void Cancel()
         {
             if (!_running)
@@ -123,12 +129,6 @@ namespace Android.Animation
             {
                 case "alpha":
                     _target.Alpha = end;
-                    break;
-                case "scaleX":
-                    _target.ScaleX = end;
-                    break;
-                case "scaleY":
-                    _target.ScaleY = end;
                     break;
                 case "y":
                     _target.SetY(end);

@@ -52,8 +52,6 @@ namespace Android.App
 
         internal View ContentView => _contentView;
 
-        internal int ThemeId { get; private set; }
-
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
         }
@@ -90,12 +88,11 @@ namespace Android.App
         public void SetTheme(int resId)
         {
             Device.Resources.Name("style", resId);
-            ThemeId = resId;
         }
 
         public void SetContentView(int layoutResId)
         {
-            _contentView = LayoutInflater.From(this).Inflate(layoutResId, null);
+            _contentView = new LayoutInflater(this).Inflate(layoutResId, null);
         }
 
         public T FindViewById<T>(int id) where T : View => _contentView?.FindViewById<T>(id);
@@ -133,24 +130,15 @@ namespace Android.App
     {
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
-            Id = id;
-            Name = name;
         }
 
-        public string Id { get; }
-        public string Name { get; }
         public string Description { get; set; }
     }
 
-    /// <summary>Keeps the channels the app creates.</summary>
     public class NotificationManager : Java.Lang.Object
     {
-        internal List<NotificationChannel> Channels { get; } = new List<NotificationChannel>();
-
         public void CreateNotificationChannel(NotificationChannel channel)
         {
-            Channels.RemoveAll(c => c.Id == channel.Id);
-            Channels.Add(channel);
         }
     }
 
@@ -171,7 +159,10 @@ namespace Android.App
             return new PendingIntent { RequestCode = requestCode, Intent = intent };
         }
 
-        /// <summary>As on a device, extras don't tell two pending intents apart.</summary>
+        /// <summary>
+        /// As on a device, two pending intents are the same when their request code, target and
+        /// data are.
+        /// </summary>
         internal bool SameAs(PendingIntent other)
         {
             return RequestCode == other.RequestCode && Intent.Type == other.Intent.Type && Intent.Data?.ToString() == other.Intent.Data?.ToString();
@@ -183,7 +174,9 @@ namespace Android.App
         Rtc = 1
     }
 
-    /// <summary>Records the alarms the app sets and cancels; the host lists them.</summary>
+    /// <summary>
+    /// Records the alarms the app sets and cancels; the host lists them.
+    /// </summary>
     public class AlarmManager : Java.Lang.Object
     {
         internal List<(DateTime at, PendingIntent operation)> Alarms { get; } = new List<(DateTime, PendingIntent)>();
@@ -253,17 +246,10 @@ namespace Android.Content
         public string Action { get; }
         public Type Type { get; }
         public Android.Net.Uri Data { get; private set; }
-        internal Dictionary<string, string> Extras { get; } = new Dictionary<string, string>();
 
         public Intent SetData(Android.Net.Uri data)
         {
             Data = data;
-            return this;
-        }
-
-        public Intent PutExtra(string name, string value)
-        {
-            Extras[name] = value;
             return this;
         }
     }
@@ -278,14 +264,11 @@ namespace Android.Content.PM
 
     public enum Permission
     {
-        Denied = -1,
-        Granted = 0
     }
 
     [Flags]
     public enum PackageInfoFlags
     {
-        None = 0
     }
 
     public class PackageInfo : Java.Lang.Object
@@ -293,7 +276,9 @@ namespace Android.Content.PM
         public string VersionName { get; internal set; }
     }
 
-    /// <summary>Reads the package name and version name from the app's AndroidManifest.xml.</summary>
+    /// <summary>
+    /// Reads the package name and version name from the app's AndroidManifest.xml.
+    /// </summary>
     public class PackageManager : Java.Lang.Object
     {
         internal PackageManager(string manifestPath)
@@ -324,7 +309,9 @@ namespace Android.Content.Res
         public int ScreenHeightDp { get; internal set; }
     }
 
-    /// <summary>Lists and opens the files of the app's Assets folder.</summary>
+    /// <summary>
+    /// Lists and opens the files of the app's Assets folder.
+    /// </summary>
     public class AssetManager : Java.Lang.Object
     {
         private readonly string _root;

@@ -46,7 +46,6 @@ namespace Android.BillingClient.Api
 
     public class SkuDetails : Java.Lang.Object
     {
-        internal string Sku { get; set; }
         public string Price { get; internal set; }
     }
 
@@ -151,10 +150,14 @@ namespace Android.BillingClient.Api
 
     public class BillingClient : Java.Lang.Object
     {
-        /// <summary>Purchases the store holds for this user; only a test adds to it.</summary>
+        /// <summary>
+        /// Purchases the store holds for this user; only a test adds to it.
+        /// </summary>
         internal static readonly List<Purchase> StorePurchases = new List<Purchase>();
 
-        /// <summary>False makes the connection fail as on a device without Play.</summary>
+        /// <summary>
+        /// False makes the connection fail as on a device without Play.
+        /// </summary>
         internal static bool ServiceAvailable = true;
 
         private IPurchasesUpdatedListener _listener;
@@ -177,12 +180,14 @@ namespace Android.BillingClient.Api
             var catalogue = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "billing-catalogue.json")));
             var details = catalogue.RootElement.EnumerateArray()
                 .Where(p => @params.Skus.Contains(p.GetProperty("sku").GetString()))
-                .Select(p => new SkuDetails { Sku = p.GetProperty("sku").GetString(), Price = p.GetProperty("price").GetString() })
+                .Select(p => new SkuDetails { Price = p.GetProperty("price").GetString() })
                 .ToList<SkuDetails>();
             Looper.MainLooper.Enqueue(() => listener.OnSkuDetailsResponse(new BillingResult(BillingResponseCode.Ok), details), 50);
         }
 
-        /// <summary>The flow opens and the user leaves it without paying.</summary>
+        /// <summary>
+        /// The flow opens and the user leaves it without paying.
+        /// </summary>
         public BillingResult LaunchBillingFlow(Activity activity, BillingFlowParams @params)
         {
             Device.Log("billing: purchase flow shown, cancelled");

@@ -20,7 +20,9 @@ using Android.Widget;
 
 namespace Android.Host
 {
-    /// <summary>The phone: its services, the activity stack, the popups showing, and a log.</summary>
+    /// <summary>
+    /// The phone: its services, the activity stack, the popups showing, and a log.
+    /// </summary>
     public static class Device
     {
         internal static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
@@ -33,16 +35,24 @@ namespace Android.Host
         internal static AssetManager Assets { get; private set; }
         internal static PackageManager PackageManager { get; private set; }
 
-        /// <summary>The language the phone is set to.</summary>
+        /// <summary>
+        /// The language the phone is set to.
+        /// </summary>
         public static string Language { get; set; } = "en";
 
-        /// <summary>TalkBack's touch exploration; off unless the host turns it on.</summary>
+        /// <summary>
+        /// TalkBack's touch exploration; off unless the host turns it on.
+        /// </summary>
         public static bool TouchExploration { get; set; }
 
-        /// <summary>Online only when a content server address is set.</summary>
+        /// <summary>
+        /// Online only when a content server address is set.
+        /// </summary>
         public static bool Online => !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DRARAVIK_CONTENT_URL"));
 
-        /// <summary>How long a track plays before it completes.</summary>
+        /// <summary>
+        /// How long a track plays before it completes.
+        /// </summary>
         public static int TrackLengthMs { get; set; } = 180000;
 
         public static List<Activity> Activities { get; } = new List<Activity>();
@@ -57,7 +67,9 @@ namespace Android.Host
                 LogLines.Add(line);
         }
 
-        /// <summary>Every log line since the last call.</summary>
+        /// <summary>
+        /// Every log line since the last call.
+        /// </summary>
         public static string[] TakeLog()
         {
             lock (LogLines)
@@ -68,7 +80,9 @@ namespace Android.Host
             }
         }
 
-        /// <summary>The alarms the app has set: when, and the title and text they carry.</summary>
+        /// <summary>
+        /// The alarms the app has set: when, and the title and text in their intent's data.
+        /// </summary>
         public static IEnumerable<string> Notifications
         {
             get
@@ -77,7 +91,7 @@ namespace Android.Host
                 if (alarms == null)
                     return new string[0];
                 lock (alarms.Alarms)
-                    return alarms.Alarms.Select(a => $"{a.at:yyyy-MM-dd HH:mm} {a.operation.Intent.Extras.GetValueOrDefault("title")}: {a.operation.Intent.Extras.GetValueOrDefault("text")}").ToArray();
+                    return alarms.Alarms.Select(a => $"{a.at:yyyy-MM-dd HH:mm} " + string.Join(": ", new System.Uri(a.operation.Intent.Data.ToString()).Segments.Skip(1).Select(s => System.Uri.UnescapeDataString(s.TrimEnd('/'))))).ToArray();
             }
         }
 
@@ -103,10 +117,14 @@ namespace Android.Host
             Launch(app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
         }
 
-        /// <summary>Runs the UI loop until the screen settles.</summary>
+        /// <summary>
+        /// Runs the UI loop until the screen settles.
+        /// </summary>
         public static void RunUntilIdle(int quietMs = 400, int maxMs = 30000) => Looper.MainLooper.RunUntilIdle(quietMs, maxMs);
 
-        /// <summary>Runs the UI loop for the given time, as a person waiting would.</summary>
+        /// <summary>
+        /// Runs the UI loop for the given time, as a person waiting would.
+        /// </summary>
         public static void Wait(int ms)
         {
             var end = Looper.Now + ms;
@@ -114,10 +132,14 @@ namespace Android.Host
                 Looper.MainLooper.RunUntilIdle((int)Math.Min(50, end - Looper.Now), (int)Math.Max(1, end - Looper.Now));
         }
 
-        /// <summary>The root view an activity shows.</summary>
+        /// <summary>
+        /// The root view an activity shows.
+        /// </summary>
         public static Views.View Root(Activity activity) => activity.ContentView;
 
-        /// <summary>The name of a view's id, or null when it has none from the app.</summary>
+        /// <summary>
+        /// The name of a view's id, or null when it has none from the app.
+        /// </summary>
         public static string IdName(Views.View view)
         {
             if (view.Id == -1)
@@ -134,7 +156,9 @@ namespace Android.Host
 
         public static bool IsTappable(Views.View view) => view.HasClickHandler || view is CompoundButton;
 
-        /// <summary>The children on show: a view pager shows only its current page.</summary>
+        /// <summary>
+        /// The children on show: a view pager shows only its current page.
+        /// </summary>
         public static IEnumerable<Views.View> ShownChildren(Views.View view)
         {
             if (!(view is Views.ViewGroup group))
@@ -150,7 +174,9 @@ namespace Android.Host
             return children.Where(c => left + c.X < Resources.DisplayMetrics.WidthPixels && left + c.X + Math.Max(1, c.Width) > 0);
         }
 
-        /// <summary>The back key: a focusable popup closes first, else the activity handles it.</summary>
+        /// <summary>
+        /// The back key: a focusable popup closes first, else the activity handles it.
+        /// </summary>
         public static void Back()
         {
             var popup = Popups.LastOrDefault(p => p.Focusable);
@@ -160,20 +186,26 @@ namespace Android.Host
                 CurrentActivity?.OnBackPressed();
         }
 
-        /// <summary>The home key: the app goes to the background.</summary>
+        /// <summary>
+        /// The home key: the app goes to the background.
+        /// </summary>
         public static void Home() => CurrentActivity?.Pause();
 
-        /// <summary>The app comes back from the background.</summary>
+        /// <summary>
+        /// The app comes back from the background.
+        /// </summary>
         public static void Return()
         {
             CurrentActivity?.Start();
             CurrentActivity?.Resume();
         }
 
-        /// <summary>A tap on a view: false when the view refuses it.</summary>
+        /// <summary>
+        /// A tap on a view: false when the view refuses it.
+        /// </summary>
         public static bool Tap(Views.View view) => view.PerformClick();
 
-        public static void Seek(SeekBar bar, int progress) => bar.SetProgress(progress, true);
+        public static void Seek(SeekBar bar, int progress) => bar.Progress = progress;
 
         internal static void StartActivity(Activity from, Intent intent)
         {
@@ -293,8 +325,6 @@ namespace Android.Content.Res
 
         public int GetColor(int id) => (int)uint.Parse("ff" + Value("color", id).TrimStart('#').PadLeft(6, '0').Substring(0, 6), NumberStyles.HexNumber);
 
-        public string GetString(int id) => Value("string", id);
-
         public Drawable GetDrawable(int id)
         {
             File("drawable", id);
@@ -307,7 +337,9 @@ namespace Android.Content.Res
             return value.EndsWith("dp") || value.EndsWith("dip") || value.EndsWith("sp") ? number * DisplayMetrics.Density : number;
         }
 
-        /// <summary>The name of a resource id of the given kind, e.g. ("layout", id) gives "about".</summary>
+        /// <summary>
+        /// The name of a resource id of the given kind, e.g. ("layout", id) gives "about".
+        /// </summary>
         internal string Name(string kind, int id)
         {
             var field = Fields(kind).FirstOrDefault(f => (int)f.GetValue(null) == id);
@@ -324,7 +356,9 @@ namespace Android.Content.Res
             return (int)field.GetValue(null);
         }
 
-        /// <summary>The file behind a resource id, e.g. Resources/drawable/close.xml.</summary>
+        /// <summary>
+        /// The file behind a resource id, e.g. Resources/drawable/close.xml.
+        /// </summary>
         internal string File(string kind, int id)
         {
             var name = Name(kind, id);

@@ -8,7 +8,9 @@ using Java.Lang;
 
 namespace Android
 {
-    /// <summary>The framework's own resource ids.</summary>
+    /// <summary>
+    /// The framework's own resource ids.
+    /// </summary>
     public static class Resource
     {
         public static class Animation
@@ -23,14 +25,11 @@ namespace Android.Graphics
 {
     public struct Color
     {
-        private readonly int _argb;
-
         public Color(int argb)
         {
-            _argb = argb;
         }
 
-        public Color(int r, int g, int b) : this(unchecked((int)0xff000000) | (r << 16) | (g << 8) | b)
+        public Color(int r, int g, int b)
         {
         }
 
@@ -42,8 +41,6 @@ namespace Android.Graphics
         public static Color Argb(int a, int r, int g, int b) => new Color((a << 24) | (r << 16) | (g << 8) | b);
 
         public static Color Rgb(int r, int g, int b) => new Color(r, g, b);
-
-        public override string ToString() => "#" + _argb.ToString("x8");
     }
 
     public class Typeface : Java.Lang.Object
@@ -55,19 +52,46 @@ namespace Android.Graphics
         Normal = 0
     }
 
+    /// <summary>
+    /// A picture's size in pixels. The app sets Density 0, so the scaled size is the size itself.
+    /// </summary>
     public class Bitmap : Java.Lang.Object
     {
+        private readonly int _width;
+        private readonly int _height;
+
+        internal Bitmap(int width, int height)
+        {
+            _width = width;
+            _height = height;
+        }
+
         public bool IsRecycled { get; private set; }
         public int Density { get; set; }
 
-        public int GetScaledWidth(Util.DisplayMetrics metrics) => 0;
+        public int GetScaledWidth(Util.DisplayMetrics metrics) => _width;
 
-        public int GetScaledHeight(Util.DisplayMetrics metrics) => 0;
+        public int GetScaledHeight(Util.DisplayMetrics metrics) => _height;
     }
 
     public static class BitmapFactory
     {
-        public static Bitmap DecodeFile(string pathName) => File.Exists(pathName) ? new Bitmap() : null;
+        /// <summary>
+        /// Reads the width and height from a PNG's header; null when the file is missing or no
+        /// PNG, as a device can't decode it.
+        /// </summary>
+        public static Bitmap DecodeFile(string pathName)
+        {
+            if (!File.Exists(pathName))
+                return null;
+            var header = new byte[24];
+            using (var file = File.OpenRead(pathName))
+            {
+                if (file.Read(header, 0, header.Length) < header.Length || System.Text.Encoding.ASCII.GetString(header, 12, 4) != "IHDR")
+                    return null;
+            }
+            return new Bitmap(System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(header.AsSpan(16)), System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(header.AsSpan(20)));
+        }
     }
 
     public class Matrix : Java.Lang.Object
@@ -86,7 +110,9 @@ namespace Android.Graphics
 
     public class Paint : Java.Lang.Object
     {
-        /// <summary>Every letter counts as ten pixels wide.</summary>
+        /// <summary>
+        /// Every letter counts as ten pixels wide.
+        /// </summary>
         public void GetTextBounds(string text, int start, int end, Rect bounds) => bounds.Right = (end - start) * 10;
     }
 }
@@ -136,7 +162,9 @@ namespace Android.Text
 
     public static class Html
     {
-        /// <summary>The text of the HTML, tags left out and line breaks kept.</summary>
+        /// <summary>
+        /// The text of the HTML, tags left out and line breaks kept.
+        /// </summary>
         public static ISpanned FromHtml(string source, FromHtmlOptions flags)
         {
             var text = System.Text.RegularExpressions.Regex.Replace(source ?? "", @"<br\s*/?>|</p>|</h\d>", "\n", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
@@ -171,16 +199,16 @@ namespace Android.Util
 {
     public enum ComplexUnitType
     {
-        Px = 0,
-        Dip = 1,
-        Sp = 2
+        Px = 0
     }
 
     public interface IAttributeSet
     {
     }
 
-    /// <summary>One phone screen: 1080 x 2280 pixels at 440 dpi.</summary>
+    /// <summary>
+    /// One phone screen: 1080 x 2280 pixels at 440 dpi.
+    /// </summary>
     public class DisplayMetrics : Java.Lang.Object
     {
         public int WidthPixels { get; } = 1080;
@@ -229,7 +257,9 @@ namespace Android.Net
         public bool IsConnected => Device.Online;
     }
 
-    /// <summary>Online, over wifi, only when a content server address is set.</summary>
+    /// <summary>
+    /// Online, over wifi, only when a content server address is set.
+    /// </summary>
     public class ConnectivityManager : Java.Lang.Object
     {
         public Network ActiveNetwork => Device.Online ? new Network() : null;
@@ -279,7 +309,9 @@ namespace Android.Media
 
         public event EventHandler Completion;
 
-        /// <summary>An android.resource URI must name a raw resource of the app.</summary>
+        /// <summary>
+        /// An android.resource URI must name a raw resource of the app.
+        /// </summary>
         public void SetDataSource(Context context, Net.Uri uri)
         {
             var text = uri.ToString();
@@ -294,7 +326,9 @@ namespace Android.Media
         {
         }
 
-        /// <summary>Fails, as on a device, when there is no source or its file is missing.</summary>
+        /// <summary>
+        /// Fails, as on a device, when there is no source or its file is missing.
+        /// </summary>
         public void Prepare()
         {
             if (_source == null)

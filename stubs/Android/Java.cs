@@ -3,7 +3,9 @@ using System;
 
 namespace Java.Lang
 {
-    /// <summary>Base of every platform object; wraps a plain value for Tag and AnimatedValue.</summary>
+    /// <summary>
+    /// Base of every platform object; wraps a plain value for Tag and AnimatedValue.
+    /// </summary>
     public class Object : IDisposable
     {
         private readonly object _value;
@@ -51,7 +53,9 @@ namespace Java.Util
 
 namespace Java.Interop
 {
-    /// <summary>Marks a member exported to Java; nothing here reads it.</summary>
+    /// <summary>
+    /// Marks a member exported to Java; nothing here reads it.
+    /// </summary>
     [AttributeUsage(AttributeTargets.Method)]
     public class ExportAttribute : Attribute
     {

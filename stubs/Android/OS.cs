@@ -7,8 +7,7 @@ namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer,
-        TransferLocalRef
+        DoNotTransfer
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
@@ -83,7 +82,9 @@ namespace Android.OS
             }
         }
 
-        /// <summary>Makes the calling thread the UI thread, with an empty queue.</summary>
+        /// <summary>
+        /// Makes the calling thread the UI thread, with an empty queue.
+        /// </summary>
         internal void Prepare()
         {
             lock (_lock)
@@ -152,14 +153,6 @@ namespace Android.OS
             }
 
             public override void Post(SendOrPostCallback d, object state) => _looper.Enqueue(() => d(state), 0);
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (_looper.IsCurrentThread)
-                    d(state);
-                else
-                    _looper.Enqueue(() => d(state), 0);
-            }
 
             public override SynchronizationContext CreateCopy() => this;
 

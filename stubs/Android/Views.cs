@@ -19,13 +19,10 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
-        CenterHorizontal = 1,
         Left = 3,
         Right = 5,
         CenterVertical = 16,
         Top = 48,
-        Bottom = 80,
         Center = 17
     }
 
@@ -38,20 +35,17 @@ namespace Android.Views
 
     public enum ImportantForAccessibility
     {
-        Auto = 0,
         Yes = 1,
         No = 2
     }
 
     public enum TextAlignment
     {
-        Inherit = 0,
         Center = 4
     }
 
     public enum OverScrollMode
     {
-        Always = 0,
         Never = 2
     }
 
@@ -146,12 +140,9 @@ namespace Android.Views
         public int Id { get; set; } = -1;
         public float Alpha { get; set; } = 1f;
         public float Elevation { get; set; }
-        public float ScaleX { get; set; } = 1f;
-        public float ScaleY { get; set; } = 1f;
         public ImportantForAccessibility ImportantForAccessibility { get; set; }
         public bool Focusable { get; set; }
         public bool Enabled { get; set; } = true;
-        public bool Clickable { get; set; }
         public string ContentDescription { get => _contentDescription; set => _contentDescription = value; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
@@ -172,10 +163,8 @@ namespace Android.Views
         public OverScrollMode OverScrollMode { get; set; }
         public bool VerticalFadingEdgeEnabled { get; set; }
         public int MinimumWidth { get; private set; }
-        public int MinimumHeight { get; private set; }
         public Drawable Background { get; set; }
         public StatusBarVisibility SystemUiVisibility { get; set; }
-        internal int BackgroundResource { get; private set; }
         internal float X { get; private set; }
         private float _y;
 
@@ -191,7 +180,9 @@ namespace Android.Views
 
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
-        /// <summary>A tap: the touch handler may refuse it, as a disabled view does.</summary>
+        /// <summary>
+        /// A tap: the touch handler may refuse it, as a disabled view does.
+        /// </summary>
         internal virtual bool PerformClick()
         {
             if (!Enabled || !OnTouchEvent(new MotionEvent(0, 0)))
@@ -217,7 +208,6 @@ namespace Android.Views
         public void SetBackgroundResource(int resid)
         {
             Background = Resources.GetDrawable(resid);
-            BackgroundResource = resid;
         }
 
         public void SetPadding(int left, int top, int right, int bottom)
@@ -226,7 +216,9 @@ namespace Android.Views
 
         public bool Post(Action action) => PostDelayed(action, 0);
 
-        /// <summary>As on a device, a view of an activity that is gone no longer runs what is posted to it.</summary>
+        /// <summary>
+        /// As on a device, a view of an activity that is gone no longer runs what is posted to it.
+        /// </summary>
         public bool PostDelayed(Action action, long delayMillis)
         {
             if (!(Context is Android.App.Activity activity) || Device.Activities.Contains(activity))
@@ -240,14 +232,18 @@ namespace Android.Views
 
         public bool PerformAccessibilityAction(Accessibility.Action action, Bundle arguments) => true;
 
-        /// <summary>As on a device, events go out only while an accessibility service listens.</summary>
+        /// <summary>
+        /// As on a device, events go out only while an accessibility service listens.
+        /// </summary>
         public void SendAccessibilityEvent(Accessibility.EventTypes eventType)
         {
             if (Device.TouchExploration && Parent is ViewGroup group)
                 group.RequestSendAccessibilityEvent(this, new Accessibility.AccessibilityEvent(eventType));
         }
 
-        public void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
+        public void SetMinimumHeight(int minHeight)
+        {
+        }
 
         public void SetMinimumWidth(int minWidth) => MinimumWidth = minWidth;
 
@@ -283,7 +279,9 @@ namespace Android.Views
             return Traverse().FirstOrDefault(v => v.Tag != null && v.Tag.Equals(tag));
         }
 
-        /// <summary>This view and every view below it, depth first.</summary>
+        /// <summary>
+        /// This view and every view below it, depth first.
+        /// </summary>
         internal IEnumerable<View> Traverse()
         {
             yield return this;
@@ -360,7 +358,9 @@ namespace Android.Views
             Children.Insert(Math.Min(index, Children.Count), child);
         }
 
-        /// <summary>Gives a child the params type of this layout, keeping params of that type as they are.</summary>
+        /// <summary>
+        /// Gives a child the params type of this layout, keeping params of that type as they are.
+        /// </summary>
         internal virtual LayoutParams AdaptLayoutParams(LayoutParams source)
         {
             return source ?? new MarginLayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
@@ -489,7 +489,9 @@ namespace Android.Views
         }
     }
 
-    /// <summary>Builds view trees from the app's Resources/layout XML files.</summary>
+    /// <summary>
+    /// Builds view trees from the app's Resources/layout XML files.
+    /// </summary>
     public class LayoutInflater : Java.Lang.Object
     {
         private static readonly XNamespace AndroidNs = Device.AndroidNs;
@@ -499,8 +501,6 @@ namespace Android.Views
         {
             _context = context;
         }
-
-        internal static LayoutInflater From(Context context) => new LayoutInflater(context);
 
         public View Inflate(int resource, ViewGroup root)
         {
@@ -516,10 +516,6 @@ namespace Android.Views
             var id = (string)element.Attribute(AndroidNs + "id");
             if (id != null)
                 view.Id = Device.Resources.Identifier("id", id.Substring(id.IndexOf('/') + 1));
-
-            var text = (string)element.Attribute(AndroidNs + "text");
-            if (text != null && view is Widget.TextView textView)
-                textView.Text = text.StartsWith("@string/") ? Device.Resources.GetString(Device.Resources.Identifier("string", text.Substring(8))) : text;
 
             switch ((string)element.Attribute(AndroidNs + "visibility"))
             {
@@ -619,13 +615,19 @@ namespace Android.Views.Accessibility
         public EventTypes EventType { get; }
     }
 
+    /// <summary>
+    /// Touch exploration is on when the host turns on TalkBack, the one spoken-feedback service.
+    /// </summary>
     public class AccessibilityManager : Java.Lang.Object
     {
         public bool IsTouchExplorationEnabled => Device.TouchExploration;
 
         public IList<Android.AccessibilityServices.AccessibilityServiceInfo> GetEnabledAccessibilityServiceList(Android.AccessibilityServices.FeedbackFlags feedbackTypeFlags)
         {
-            return new List<Android.AccessibilityServices.AccessibilityServiceInfo>();
+            var services = new List<Android.AccessibilityServices.AccessibilityServiceInfo>();
+            if (Device.TouchExploration)
+                services.Add(new Android.AccessibilityServices.AccessibilityServiceInfo { Id = "com.google.android.marvin.talkback/.TalkBackService" });
+            return services;
         }
     }
 }

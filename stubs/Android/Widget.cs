@@ -15,7 +15,6 @@ namespace Android.Widget
 {
     public enum Orientation
     {
-        Horizontal = 0,
         Vertical = 1
     }
 
@@ -157,8 +156,6 @@ namespace Android.Widget
         public IMovementMethod MovementMethod { get; set; }
         public bool LinksClickable { get; set; }
         public int CompoundDrawablePadding { get; set; }
-        internal Color TextColor { get; private set; } = Color.Black;
-        internal float TextSize { get; private set; }
 
         public void SetText(Java.Lang.ICharSequence text, BufferType type)
         {
@@ -169,9 +166,13 @@ namespace Android.Widget
         {
         }
 
-        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
+        public void SetTextSize(ComplexUnitType unit, float size)
+        {
+        }
 
-        public void SetTextColor(Color color) => TextColor = color;
+        public void SetTextColor(Color color)
+        {
+        }
 
         public void SetShadowLayer(float radius, float dx, float dy, Color color)
         {
@@ -187,7 +188,6 @@ namespace Android.Widget
 
         public enum BufferType
         {
-            Normal = 0,
             Spannable = 1
         }
     }
@@ -215,13 +215,15 @@ namespace Android.Widget
                 if (_checked == value)
                     return;
                 _checked = value;
-                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs());
             }
         }
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
 
-        /// <summary>A tap toggles the button.</summary>
+        /// <summary>
+        /// A tap toggles the button.
+        /// </summary>
         internal override bool PerformClick()
         {
             if (!Enabled)
@@ -232,12 +234,6 @@ namespace Android.Widget
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(bool isChecked)
-            {
-                IsChecked = isChecked;
-            }
-
-            public bool IsChecked { get; }
         }
     }
 
@@ -271,16 +267,12 @@ namespace Android.Widget
         }
 
         public Matrix ImageMatrix { get; set; }
-        internal Bitmap Bitmap { get; private set; }
-        internal int ImageResource { get; private set; }
 
-        public void SetImageBitmap(Bitmap bm) => Bitmap = bm;
-
-        public void SetImageResource(int resId)
+        public void SetImageBitmap(Bitmap bm)
         {
-            Resources.GetDrawable(resId);
-            ImageResource = resId;
         }
+
+        public void SetImageResource(int resId) => Resources.GetDrawable(resId);
 
         public void SetAdjustViewBounds(bool adjustViewBounds)
         {
@@ -326,33 +318,26 @@ namespace Android.Widget
         public override int Progress
         {
             get => _progress;
-            set => SetProgress(value, false);
-        }
-
-        /// <summary>A drag by the user: the new value reaches the listener marked as from the user.</summary>
-        internal void SetProgress(int value, bool fromUser)
-        {
-            value = Math.Max(0, Math.Min(Max, value));
-            if (value == _progress)
-                return;
-            _progress = value;
-            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, value, fromUser));
+            set
+            {
+                value = Math.Max(0, Math.Min(Max, value));
+                if (value == _progress)
+                    return;
+                _progress = value;
+                ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(value));
+            }
         }
 
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
 
         public class ProgressChangedEventArgs : EventArgs
         {
-            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser)
+            public ProgressChangedEventArgs(int progress)
             {
-                SeekBar = seekBar;
                 Progress = progress;
-                FromUser = fromUser;
             }
 
-            public SeekBar SeekBar { get; }
             public int Progress { get; }
-            public bool FromUser { get; }
         }
     }
 
@@ -363,7 +348,9 @@ namespace Android.Widget
         }
     }
 
-    /// <summary>Shows and dismisses; the host lists the popups that are showing.</summary>
+    /// <summary>
+    /// Shows and dismisses; the host lists the popups that are showing.
+    /// </summary>
     public class PopupWindow : Java.Lang.Object
     {
         public PopupWindow(Context context)
@@ -394,7 +381,9 @@ namespace Android.Widget
             Device.Log("popup shown: " + GetType().Name);
         }
 
-        /// <summary>Closes the popup; the log keeps the texts it showed last.</summary>
+        /// <summary>
+        /// Closes the popup; the log keeps the texts it showed last.
+        /// </summary>
         public void Dismiss()
         {
             if (!IsShowing)

@@ -31,7 +31,9 @@ namespace AndroidHost
             Device.RunUntilIdle();
         }
 
-        /// <summary>Carries out one command and returns what the person sees afterwards.</summary>
+        /// <summary>
+        /// Carries out one command and returns what the person sees afterwards.
+        /// </summary>
         public string Command(string line)
         {
             var words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -63,8 +65,9 @@ namespace AndroidHost
                     result = Seek(rest);
                     break;
                 case "wait":
-                    Device.Wait(int.Parse(rest));
-                    result = null;
+                    result = int.TryParse(rest, out var ms) ? null : "usage: wait <ms>";
+                    if (result == null)
+                        Device.Wait(ms);
                     break;
                 case "notifications":
                     return string.Join(Environment.NewLine, Device.Notifications.DefaultIfEmpty("no notifications scheduled"));
@@ -156,7 +159,9 @@ namespace AndroidHost
             return null;
         }
 
-        /// <summary>A view on screen by id name, text or description; popups on top come first.</summary>
+        /// <summary>
+        /// A view on screen by id name, text or description; popups on top come first.
+        /// </summary>
         private static View Find(string target)
         {
             var roots = Device.Popups.ToArray().Reverse().Select(p => p.ContentView).ToList();
@@ -177,7 +182,9 @@ namespace AndroidHost
             return null;
         }
 
-        /// <summary>As a touch does, a tap goes to the first view on the way up that handles it.</summary>
+        /// <summary>
+        /// As a touch does, a tap goes to the first view on the way up that handles it.
+        /// </summary>
         private static View Handler(View view)
         {
             while (view != null && !Device.IsTappable(view))

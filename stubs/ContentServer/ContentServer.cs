@@ -20,22 +20,25 @@ namespace ContentServer
             _listener.Prefixes.Add(Url);
         }
 
-        /// <summary>The address to set as the content URL, ending in a slash.</summary>
+        /// <summary>
+        /// The address to set as the content URL, ending in a slash.
+        /// </summary>
         public string Url { get; }
 
-        /// <summary>The packages folder that this program's build makes.</summary>
+        /// <summary>
+        /// The packages folder that this program's build makes.
+        /// </summary>
         public static string BuiltPackages => Path.Combine(AppContext.BaseDirectory, "packages");
 
-        /// <summary>Serves the folder on a free port, or on the given one.</summary>
-        public static ContentServer Start(string folder, int port = 0)
+        /// <summary>
+        /// Serves the folder on a free port.
+        /// </summary>
+        public static ContentServer Start(string folder)
         {
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
 
             var server = new ContentServer(folder, port);
             server._listener.Start();
@@ -77,17 +80,6 @@ namespace ContentServer
         {
             _listener.Stop();
             _listener.Close();
-        }
-
-        public static void Main(string[] args)
-        {
-            var folder = args.Length > 0 ? args[0] : BuiltPackages;
-            var port = args.Length > 1 ? int.Parse(args[1]) : 8765;
-            using (var server = Start(folder, port))
-            {
-                Console.WriteLine($"Serving {folder} at {server.Url} - press Enter to stop.");
-                Console.ReadLine();
-            }
         }
     }
 }

@@ -34,15 +34,13 @@ namespace Draravik.AndroidApp.Shared
         }
 
         /// <summary>
-        /// Extras don't make two pending intents different, so the title and text also go into
-        /// the intent's data.
+        /// The title and text go into the intent's data, which makes each reminder a pending
+        /// intent of its own.
         /// </summary>
         private static PendingIntent CreatePendingIntent(Context ctx, string title, string text)
         {
             var intent = new Intent(ctx, typeof(MainActivity))
-                .SetData(Android.Net.Uri.Parse("draravik://hint/" + Android.Net.Uri.Encode(title) + "/" + Android.Net.Uri.Encode(text)))
-                .PutExtra("title", title)
-                .PutExtra("text", text);
+                .SetData(Android.Net.Uri.Parse("draravik://hint/" + Android.Net.Uri.Encode(title) + "/" + Android.Net.Uri.Encode(text)));
             return PendingIntent.GetActivity(ctx, Constants.NotificationScheduleId, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
         }
     }
