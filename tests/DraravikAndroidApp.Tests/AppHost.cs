@@ -9,7 +9,9 @@ using Xunit;
 
 namespace DraravikAndroidApp.Tests
 {
-    /// <summary>Starts the app on the host with its own storage, as a person would.</summary>
+    /// <summary>
+    /// Starts the app on the host with its own storage, as a person would.
+    /// </summary>
     public static class AppHost
     {
         public static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "draravik-" + Guid.NewGuid().ToString("N"));
@@ -25,7 +27,10 @@ namespace DraravikAndroidApp.Tests
 
         public static string Documents(string data) => Path.Combine(data, "Documents");
 
-        /// <summary>The content server stand-in with the packages it is built with, or the given folder; the phone is online while it runs.</summary>
+        /// <summary>
+        /// The content server stand-in with the packages it is built with, or the given folder; the
+        /// phone is online while it runs.
+        /// </summary>
         public static IDisposable Serve(string folder = null)
         {
             var server = ContentServer.ContentServer.Start(folder ?? ContentServer.ContentServer.BuiltPackages);
@@ -33,7 +38,10 @@ namespace DraravikAndroidApp.Tests
             return new Served(server);
         }
 
-        /// <summary>Runs the command, then waits until the screen shows the expected text; returns all that was shown.</summary>
+        /// <summary>
+        /// Runs the command, then waits until the screen shows the expected text; returns all that
+        /// was shown.
+        /// </summary>
         public static string Until(this Phone phone, string command, string expected, int seconds = 20)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
@@ -53,7 +61,9 @@ namespace DraravikAndroidApp.Tests
             return seen;
         }
 
-        /// <summary>A new game of the bundled story, played up to its first choices.</summary>
+        /// <summary>
+        /// A new game of the bundled story, played up to its first choices.
+        /// </summary>
         public static Phone StartGame(string data = null, bool talkback = false)
         {
             var phone = Start(data);

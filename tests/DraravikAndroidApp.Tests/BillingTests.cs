@@ -4,7 +4,10 @@ using Xunit;
 
 namespace DraravikAndroidApp.Tests
 {
-    /// <summary>Buying the full story: the store never takes a payment here, and the purchase check stays in force.</summary>
+    /// <summary>
+    /// Buying the full story: the store never takes a payment here, and the purchase check stays in
+    /// force.
+    /// </summary>
     public class BillingTests
     {
         [Fact]

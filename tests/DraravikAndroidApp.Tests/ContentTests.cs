@@ -3,7 +3,9 @@ using Xunit;
 
 namespace DraravikAndroidApp.Tests
 {
-    /// <summary>Starting, continuing and restoring games, with the story bundled and on the content server.</summary>
+    /// <summary>
+    /// Starting, continuing and restoring games, with the story bundled and on the content server.
+    /// </summary>
     public class ContentTests
     {
         [Fact]
@@ -84,15 +86,17 @@ namespace DraravikAndroidApp.Tests
         public void ContentThatCantBeHadShowsTheErrorAndTheMenuComesBack()
         {
             var data = AppHost.NewDataFolder();
-            Directory.CreateDirectory(AppHost.Documents(data));
-            File.WriteAllText(Path.Combine(AppHost.Documents(data), "packs.json"), "[\"com.syrafen.draravik.fullcontent\"]");
-            using var server = AppHost.Serve(Directory.CreateDirectory(Path.Combine(data, "empty-server")).FullName);
             var phone = AppHost.Start(data);
+            phone.Until("tap gogameButton", "== GameFlowActivity ==");
+            phone.Command("back");
+            // The server names a newer base version that it does not hold.
+            var folder = Directory.CreateDirectory(Path.Combine(data, "server")).FullName;
+            File.WriteAllText(Path.Combine(folder, "draravik-1_base_scripts_en_prod_latest.txt"), "1.2");
+            using var server = AppHost.Serve(folder);
 
             var screen = phone.Command("tap gogameButton");
             Assert.Contains("> analytics: Download error", screen);
-            Assert.Contains("== popup PopupBox ==", screen);
-            Assert.Contains("Check your internet connection and try again.", screen);
+            Assert.Contains("== popup PopupBox ==\nTextView \"Download failed\"", screen.Replace("\r", ""));
             screen = phone.Command("tap OK");
             Assert.DoesNotContain("== popup", screen);
             Assert.Contains("== MainActivity ==", screen);

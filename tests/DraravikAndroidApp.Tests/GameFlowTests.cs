@@ -4,7 +4,9 @@ using Xunit;
 
 namespace DraravikAndroidApp.Tests
 {
-    /// <summary>Playing the bundled story on the host: every narrative, the choices and the in-game buttons.</summary>
+    /// <summary>
+    /// Playing the bundled story on the host: every narrative, the choices and the in-game buttons.
+    /// </summary>
     public class GameFlowTests
     {
         [Fact]
@@ -55,7 +57,7 @@ namespace DraravikAndroidApp.Tests
         }
 
         [Fact]
-        public void ScoreShowsItsBubbleAndProfileNotificationsShowAndClear()
+        public void ScoreBubbleAndProfileNotificationShowAndASceneChangeClearsTheStageAndSounds()
         {
             var phone = AppHost.StartGame();
             Assert.Contains("ProfileButton #profileButton [Profile]\n    TextView \"Rested\"", phone.Command("screen").Replace("\r", ""));
@@ -64,20 +66,11 @@ namespace DraravikAndroidApp.Tests
             Assert.Contains("BubbleText \"Experience +1 (0/5)\"", screen);
             Assert.Contains("TextView \"Training ↑\"", screen);
             screen = LeaveTheCamp(phone);
-            Assert.DoesNotContain("Training ↑", screen.Substring(screen.LastIndexOf("== GameFlowActivity")));
-        }
-
-        [Fact]
-        public void SceneChangeClearsTheStageAndPlaysAndStopsSounds()
-        {
-            var phone = AppHost.StartGame();
-            LookAtTheFire(phone);
-            phone.Command("tap Look around");
-
-            var screen = LeaveTheCamp(phone);
+            var road = screen.Substring(screen.LastIndexOf("== GameFlowActivity"));
+            Assert.DoesNotContain("Training ↑", road);
+            Assert.DoesNotContain("Night falls", road);
             Assert.Contains("> media: stop ", screen);
             Assert.Contains("steps.mp3", screen);
-            Assert.DoesNotContain("Night falls", screen.Substring(screen.LastIndexOf("== GameFlowActivity")));
         }
 
         [Fact]

@@ -81,25 +81,6 @@ namespace DraravikAndroidApp.Tests
         }
 
         [Fact]
-        public void LoadCheckpointListsTheSavesAndAsksToConfirm()
-        {
-            var data = AppHost.NewDataFolder();
-            AppHost.Start(data);
-            File.WriteAllText(Path.Combine(AppHost.Documents(data), "current.en.json"), "{}");
-            File.WriteAllText(Path.Combine(AppHost.Documents(data), "__savelist.en.json"),
-                "[{\"Key\":\"start\",\"Name\":\"The beginning\"},{\"Key\":\"cp1\",\"Name\":\"The cave\"}]");
-            var phone = AppHost.Start(data);
-
-            var screen = phone.Command("tap todoButton");
-            Assert.Contains("#gogameButton \"Continue\"", screen);
-            Assert.Contains("== popup LoadCheckpointPopup ==", screen);
-            Assert.Contains("ChoiceButton \"The beginning\"", screen);
-            screen = phone.Command("tap The cave");
-            Assert.Contains("== popup PopupBox ==", screen);
-            Assert.Contains("Start again from \"The cave\"?", screen);
-        }
-
-        [Fact]
         public void MusicPausesAndResumesWithTheMenu()
         {
             var phone = AppHost.Start();

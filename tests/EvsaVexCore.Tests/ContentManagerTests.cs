@@ -9,7 +9,9 @@ using Xunit;
 
 namespace EvsaVexCore.Tests
 {
-    /// <summary>Content packages from the app's bundle and from the content server stand-in.</summary>
+    /// <summary>
+    /// Content packages from the app's bundle and from the content server stand-in.
+    /// </summary>
     [Collection("content server")]
     public class ContentManagerTests : IDisposable
     {

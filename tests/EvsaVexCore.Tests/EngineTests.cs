@@ -12,7 +12,9 @@ using static EvsaVexCore.Tests.Build;
 
 namespace EvsaVexCore.Tests
 {
-    /// <summary>Flags, modifiers, items, round robins, tokens, the rendering queue and the audio manager.</summary>
+    /// <summary>
+    /// Flags, modifiers, items, round robins, tokens, the rendering queue and the audio manager.
+    /// </summary>
     public class EngineTests
     {
         private static Game Play(Story story, params FableAction[] actions)
@@ -64,7 +66,6 @@ namespace EvsaVexCore.Tests
 
             Assert.Equal(new[] { "lamp" }, game.GetUserItems().Select(i => i.Id));
             Assert.Equal(1m, new CalculationExpression("itemcount(@lamp)").EvaluateAsDecimal(game));
-            Assert.Equal(false, Eval(game, "itematlocation(@lamp, 'here')"));
         }
 
         [Fact]

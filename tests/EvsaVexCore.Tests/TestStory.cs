@@ -11,7 +11,9 @@ using Newtonsoft.Json;
 
 namespace EvsaVexCore.Tests
 {
-    /// <summary>A story written to disk as JSON and read back through DeviceStorage.</summary>
+    /// <summary>
+    /// A story written to disk as JSON and read back through DeviceStorage.
+    /// </summary>
     public class TestStorage : DeviceStorage
     {
         public string Root { get; }
