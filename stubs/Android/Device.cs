@@ -205,8 +205,6 @@ namespace Android.Host
         /// </summary>
         public static bool Tap(Views.View view) => view.PerformClick();
 
-        public static void Seek(SeekBar bar, int progress) => bar.Progress = progress;
-
         internal static void StartActivity(Activity from, Intent intent)
         {
             if (intent.Type == null)

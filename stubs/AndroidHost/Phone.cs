@@ -155,7 +155,7 @@ namespace AndroidHost
             var parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length != 2 || !(Find(parts[0]) is SeekBar bar) || !int.TryParse(parts[1], out var value))
                 return "usage: seek <id> <n>";
-            Device.Seek(bar, value);
+            bar.Progress = value;
             return null;
         }
 

@@ -33,7 +33,8 @@ namespace EvsaVex.Core.Expressive.Helpers
         /// </summary>
         internal static object Divide(object a, object b)
         {
-            if (IsNumber(b) && Convert.ToDouble(ToNumber(b), CultureInfo.InvariantCulture) == 0)
+            var divisor = ToNumber(b);
+            if (divisor != null && Convert.ToDouble(divisor, CultureInfo.InvariantCulture) == 0)
                 throw new Exceptions.ExpressiveException("Division by zero.");
             return Apply(a, b, null, (x, y) => x / y, (x, y) => x / y);
         }
