@@ -52,10 +52,11 @@ namespace EvsaVexCore.Tests
         [Fact]
         public async Task BundledPackageIsUnpackedAndItsVersionKept()
         {
-            Package("assets", "1.0", ("story.json", "bundled"));
+            Package("assets", "1.0", ("story.json", "bundled"), ("camp/", ""), ("camp/scene-camp.json", "camp"));
 
             Assert.True(await Ensure());
             Assert.Equal("bundled", File.ReadAllText(Path.Combine(_helper.DataFolderPath, "story.json")));
+            Assert.Equal("camp", File.ReadAllText(Path.Combine(_helper.DataFolderPath, "camp", "scene-camp.json")));
             var manager = new ContentManager(_helper);
             Assert.Equal("base:0-1.0-0-0", manager.GetCurrentContentVersions("tale", "en", "dev", "2x", "base"));
             manager.ResetCurrentContentVersions("tale", "en", "dev", "2x", "base");
@@ -79,6 +80,18 @@ namespace EvsaVexCore.Tests
         {
             Assert.False(await Ensure());
             Assert.False(File.Exists(Path.Combine(_helper.DataFolderPath, Ident + "_current_version.txt")));
+        }
+
+        [Fact]
+        public async Task ConnectionLostAfterPreparingMeansNoContent()
+        {
+            Package("server", "1.0", ("story.json", "served"));
+            var manager = new ContentManager(_helper);
+            var progress = new ProgressCallback((p, t) => { });
+            Assert.True(await manager.Prepare("tale", "en", "dev", "2x", true, progress, "base"));
+
+            _helper.Online = false;
+            Assert.False(await manager.EnsureContent(progress));
         }
 
         [Fact]
@@ -116,7 +129,8 @@ namespace EvsaVexCore.Tests
             public int Scale => 2;
             public string Channel => "dev";
             public HttpClient GetHttpClient() => new HttpClient();
-            public bool HasInternetConnection() => true;
+            public bool Online { get; set; } = true;
+            public bool HasInternetConnection() => Online;
             public bool HasAsset(string assetPath) => File.Exists(Path.Combine(_root, "assets", assetPath));
             public Stream OpenAsset(string assetPath) => File.OpenRead(Path.Combine(_root, "assets", assetPath));
             public void NewContentFileHook(string fullPath) { }

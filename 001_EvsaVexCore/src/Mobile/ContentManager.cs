@@ -213,7 +213,7 @@ namespace EvsaVex.Core.Mobile
                 progress.Report(0.01, contentRef.Ident, contentRef.CurrentVersion.Major == 0 ? VerboseProgressType.FetchingInternet : VerboseProgressType.FetchingUpdateInternet);
                 zipStream = await RetrieveContentFromInternet(contentRef.Ident, contentRef.TargetVersion.Major, contentRef.TargetVersion.Minor, fetchProgress =>
                 {
-                    progress.Report(fetchProgress / 100.0, contentRef.Ident, contentRef.CurrentVersion.Major == 0 ? VerboseProgressType.FetchingInternet : VerboseProgressType.FetchingUpdateInternet);
+                    progress.Report(0.7 * fetchProgress / 100.0, contentRef.Ident, contentRef.CurrentVersion.Major == 0 ? VerboseProgressType.FetchingInternet : VerboseProgressType.FetchingUpdateInternet);
                 });
 
                 if (zipStream == null)
@@ -440,7 +440,7 @@ namespace EvsaVex.Core.Mobile
         {
             if (!_helper.HasInternetConnection())
             {
-                throw new InvalidOperationException("No internet connection.");
+                return null;
             }
 
             var retries = 0;
@@ -536,6 +536,7 @@ namespace EvsaVex.Core.Mobile
 
         async Task UnZip(Stream zipStream, Action<int> progress)
         {
+            using (zipStream)
             using (var zip = new ZipArchive(zipStream, ZipArchiveMode.Read))
             {
                 int totalEntries = zip.Entries.Count;
@@ -560,9 +561,12 @@ namespace EvsaVex.Core.Mobile
                         Directory.CreateDirectory(fullPathFolder);
                     }
 
-                    // Unzip
-                    await Task.Run(() => entry.ExtractToFile(fullPath, true));
-                    _helper.NewContentFileHook(fullPath);
+                    // Unzip; a folder entry only needs its folder
+                    if (entry.Name.Length > 0)
+                    {
+                        await Task.Run(() => entry.ExtractToFile(fullPath, true));
+                        _helper.NewContentFileHook(fullPath);
+                    }
                     unzippedEntries++;
                     progress?.Invoke((int)Math.Round(((decimal)unzippedEntries / totalEntries * 100)));
                 }
