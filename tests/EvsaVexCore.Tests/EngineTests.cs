@@ -113,6 +113,51 @@ namespace EvsaVexCore.Tests
         }
 
         [Fact]
+        public void AStoredWeaponChoiceAsksAfreshInEachFightAndIdleFightsEnd()
+        {
+            var story = Story();
+            story.InitialCharacters.Add(new EvsaVex.Core.Model.Actions.Combat.Character("player") { IsPlayer = true });
+            story.InitialCharacters.Add(new EvsaVex.Core.Model.Actions.Combat.Character("wolf"));
+            foreach (var (key, value) in new[] { ("player.life", 10), ("player.life.currentmax", 10), ("player.dexterity", 9), ("wolf.life", 5), ("wolf.life.currentmax", 5), ("wolf.dexterity", 3) })
+                story.InitialVariables[key] = value;
+            story.InitialItems.Add(new Item("sword") { CombatItemType = CombatItemType.Single });
+            story.InitialItems.Add(new Item("axe") { CombatItemType = CombatItemType.Single });
+            story.InitialVariables["sword.location"] = Constants.InventoryLocation;
+            var game = Play(story);
+            var arm = new ChooseCombatItem();
+            CombatAction Fight(params EvsaVex.Core.Model.Choices.Choice[] playerChoices)
+            {
+                var fight = new CombatAction { PlayerWin = new ActionGroup(new FableAction[] { Text("Quiet again.") }) };
+                fight.Combatants.Add(new EvsaVex.Core.Model.Actions.Combat.Combatant { CharacterId = "player", Team = "us", Choices = Choices(playerChoices) });
+                fight.Combatants.Add(new EvsaVex.Core.Model.Actions.Combat.Combatant { CharacterId = "wolf", Team = "them", PrimaryItem = new Item("teeth"), Choices = Choices() });
+                return fight;
+            }
+            void Carry(string id, string other)
+            {
+                game.Items.Single(i => i.Id == id).Location = Constants.InventoryLocation;
+                game.Items.Single(i => i.Id == other).Location = "nowhere";
+            }
+
+            var held = new ChooseCombatItem();
+            var first = Fight(Choice("arm", "Arm yourself", held));
+            held.Combatant = first.Combatants[0];
+            var res = game.Pick(first.ExecuteOuter(game), "Arm yourself");
+            Carry("axe", "sword");
+            game.Pick(res, "Arm yourself");
+            Assert.Equal("axe", first.PlayerCombatant().PrimaryItem.Id);
+
+            game.Pick(Fight(Choice("arm", "Arm yourself", arm)).ExecuteOuter(game), "Arm yourself");
+            var third = Fight(Choice("arm", "Arm yourself", arm));
+            res = third.ExecuteOuter(game);
+            Carry("sword", "axe");
+            game.Pick(res, "Arm yourself");
+            Assert.Equal("sword", third.PlayerCombatant().PrimaryItem.Id);
+
+            Assert.Contains("Quiet again.", Fight().ExecuteOuter(game).Texts());
+            Assert.Null(game.CurrentCombat);
+        }
+
+        [Fact]
         public void RenderingQueueRunsEachNarrativeAndRecordsProgress()
         {
             var storage = TestStorage.Write(Story(), Scene("start", Text("One."), Text("Two."), Choices(Choice("x", "X", Text("x")))));

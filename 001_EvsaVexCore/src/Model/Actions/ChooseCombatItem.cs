@@ -21,9 +21,10 @@ namespace EvsaVex.Core.Model.Actions
         {
             if (game.CurrentCombat == null)
                 return new ActionResult();
-            // Without a given combatant, the player's combatant is used.
-            if (Combatant == null)
-                Combatant = game.CurrentCombat.PlayerCombatant();
+            // Without a given combatant, the player's combatant is used, by a fresh action, so this
+            // one keeps no combatant from an earlier fight.
+            if (Combatant == null && game.CurrentCombat.PlayerCombatant() != null)
+                return new ChooseCombatItem { Combatant = game.CurrentCombat.PlayerCombatant(), Item = Item }.InnerExecute(game);
             if (Combatant == null)
                 return new ActionResult();
             
@@ -62,9 +63,8 @@ namespace EvsaVex.Core.Model.Actions
             // for the secondary hand, so the player can still decline.
             if (availableCombatItems.Length == 1 && Combatant.PrimaryItem == null)
             {
-                Item = availableCombatItems[0];
-                // Runs this same action again now that Item is set.
-                return Execute(game);  
+                // A fresh action equips it, so this one keeps no item for a later run.
+                return new ChooseCombatItem { Combatant = Combatant, Item = availableCombatItems[0] }.Execute(game);
             }
             var itemSelection = new Choice();
             if (Combatant.PrimaryItem == null)

@@ -157,14 +157,13 @@ namespace EvsaVex.Core.Model.Actions
                 //remove modifiers
                 game.Modifiers.Where(x => x.Scope == ModifierScope.Round).ToList().ForEach(m => game.Modifiers.Remove(m));
 
-                // The fight ends after 3 idle turns per combatant. With 2 combatants that is 6
-                // EndCurrentTurn(noActions) calls before a round wraps. The count must match
-                // exactly and is cleared at each new round.
-                if (_turnsWithoutActions == Combatants.Count * 3)
+                // The fight ends after 3 idle turns in a row per combatant. With 2 combatants that
+                // is 6 EndCurrentTurn(noActions) calls, checked when a round wraps; a turn with a
+                // choice clears the count.
+                if (_turnsWithoutActions >= Combatants.Count * 3)
                 {
                     return ar.Append(EndCombat(game));
                 }
-                _turnsWithoutActions = 0;
                 SetCurrentTurnCombatant(Combatants.First(), game);
             }
 
