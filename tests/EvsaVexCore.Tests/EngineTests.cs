@@ -60,12 +60,16 @@ namespace EvsaVexCore.Tests
         {
             var story = Story();
             story.InitialItems.Add(new Item("lamp"));
-            story.InitialItems.Add(new Item("rope"));
+            story.InitialItems.Add(new Item("rope") { Definite = "the captain's rope" });
             story.InitialVariables["lamp.location"] = "start";
+            story.InitialVariables["rope.location"] = "start";
             var game = Play(story, new SetItemLocation { ItemReference = "@lamp", Location = Constants.InventoryLocation });
 
             Assert.Equal(new[] { "lamp" }, game.GetUserItems().Select(i => i.Id));
             Assert.Equal(1m, new CalculationExpression("itemcount(@lamp)").EvaluateAsDecimal(game));
+            var examine = new EvsaVex.Core.Model.Choices.ItemsChoice().GetSubChoices(game).Single().SubChoices.First();
+            game.Choose(examine.ExecuteOuter(game));
+            Assert.Equal("the captain's rope", game.Variables.GetAsString("itemdefinite"));
         }
 
         [Fact]

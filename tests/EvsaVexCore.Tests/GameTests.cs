@@ -116,6 +116,7 @@ namespace EvsaVexCore.Tests
             Assert.Contains("A cave.", game.Pick(res, "Look").Texts());
             res = game.Pick(res, "Back to the checkpoint");
             Assert.Equal("start", game.CurrentScene.Id);
+            Assert.DoesNotContain(game.DisplayedNarratives, n => (n as Textbox)?.Text == "A cave.");
             Assert.Contains("A field.", game.Pick(res, "Look").Texts());
         }
 

@@ -13,13 +13,13 @@ namespace EvsaVex.Core.Expressive
     /// <summary>
     ///     Parses an expression text on first evaluation and evaluates it against a variable table.
     ///     Understands and/or/not (&amp;&amp; || !), = == != &lt;&gt; &lt; &lt;= &gt; &gt;=, + - * / %,
-    ///     brackets, 'text', true/false, numbers, [variable], @id, #tag and calls of registered
+    ///     brackets, 'text' (with '' for an apostrophe), true/false, numbers, [variable], @id, #tag and calls of registered
     ///     functions.
     /// </summary>
     public class Expression
     {
         private static readonly Regex TokenRx = new Regex(
-            @"\s+|'[^']*'|\[[^\]]*\]|[@#][a-zæøåA-ZÆØÅ0-9._]+|\d+(\.\d+)?|[a-zæøåA-ZÆØÅ_][a-zæøåA-ZÆØÅ0-9._]*|&&|\|\||==|!=|<>|<=|>=|[=<>+\-*/%!(),]",
+            @"\s+|'(?:[^']|'')*'|\[[^\]]*\]|[@#][a-zæøåA-ZÆØÅ0-9._]+|\d+(\.\d+)?|[a-zæøåA-ZÆØÅ_][a-zæøåA-ZÆØÅ0-9._]*|&&|\|\||==|!=|<>|<=|>=|[=<>+\-*/%!(),]",
             RegexOptions.Compiled);
 
         private static readonly IOperator[] Operators =
@@ -190,7 +190,7 @@ namespace EvsaVex.Core.Expressive
             switch (text[0])
             {
                 case '\'':
-                    return new ConstantValueExpression(ConstantValueExpressionType.String, text.Substring(1, text.Length - 2));
+                    return new ConstantValueExpression(ConstantValueExpressionType.String, text.Substring(1, text.Length - 2).Replace("''", "'"));
                 case '[':
                     return new VariableExpression(text.Substring(1, text.Length - 2));
                 case '@':

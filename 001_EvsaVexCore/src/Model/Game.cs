@@ -240,7 +240,9 @@ namespace EvsaVex.Core.Model
 			// The save is read back into a Stack in reverse, and building a Stack from it reverses
 			// it once more, which puts the saved top-of-stack on top again.
 			this.CallStack = new Stack<FableActionPointer>(save.CallStack);
+			this.DisplayedNarratives.Clear();
 			this.DisplayedNarratives.AddRange(save.RecordedNarratives);
+			this._progressIds.Clear();
 			this._progressIds.AddRange(progress);
             this.CurrentChoices = save.CurrentChoices;
 

@@ -97,11 +97,11 @@ namespace EvsaVex.Core.Model.Choices
         /// </summary>
         private static void AddSetVars(Choice choice, ItemActionMatch iam)
         {
-            // Values are quoted as string literals for the expression evaluator; a null subject
-            // gives the empty literal ''.
-            choice.Actions.Insert(0, new SetVariable { Id = iam.Action.Id + "_setvar_subjectdefinite", Key = "subjectdefinite", Value = ("'" + iam.Subject?.Definite + "'")});
+            // Values are quoted as string literals for the expression evaluator, with an
+            // apostrophe doubled; a null subject gives the empty literal ''.
+            choice.Actions.Insert(0, new SetVariable { Id = iam.Action.Id + "_setvar_subjectdefinite", Key = "subjectdefinite", Value = ("'" + iam.Subject?.Definite?.Replace("'", "''") + "'")});
             choice.Actions.Insert(0, new SetVariable { Id = iam.Action.Id + "_setvar_subjectid", Key = "subjectid", Value = ("'" + iam.Subject?.Id + "'") });
-            choice.Actions.Insert(0, new SetVariable { Id = iam.Action.Id + "_setvar_itemdefinite", Key = "itemdefinite", Value = ("'" + iam.Item?.Definite + "'") });
+            choice.Actions.Insert(0, new SetVariable { Id = iam.Action.Id + "_setvar_itemdefinite", Key = "itemdefinite", Value = ("'" + iam.Item?.Definite?.Replace("'", "''") + "'") });
             choice.Actions.Insert(0, new SetVariable { Id = iam.Action.Id + "_setvar_itemid", Key = "itemid", Value = ("'" + iam.Item?.Id + "'") });
 
         }
