@@ -117,9 +117,9 @@ namespace Draravik.AndroidApp
 
                         if (_topText.EndsWith("\n", StringComparison.InvariantCulture))
                         {
-                            // Removes the last two characters when the text before the marker ends
-                            // in a newline.
-                            _topText = _topText.Substring(0, _topText.Length - 2);
+                            // Removes the line break (\n or \r\n) that ends the text before the
+                            // marker.
+                            _topText = _topText.Substring(0, _topText.Length - (_topText.EndsWith("\r\n", StringComparison.InvariantCulture) ? 2 : 1));
                         }
 
                         // If the marker is not at the end, one character after it is skipped as
