@@ -67,7 +67,7 @@ namespace Draravik.AndroidApp
             // OnApplyWindowInsets works it out again once the real insets are known.
             var btnBackToMainSpaceHeight =
                 (ScreenUtil.DpToPx(NAV_BUTTON_TOP_PADDING) +
-                 ScreenUtil.PxToDp(ScreenUtil.SafeInsetTopPx));
+                 ScreenUtil.SafeInsetTopPx);
 
             var topLeft = FindViewById<ImageButton>(Resource.Id.btnBackToMain);
             topLeft.ContentDescription = Lang.AccessibilityBackToMain;
@@ -429,7 +429,7 @@ namespace Draravik.AndroidApp
             var helpBtn = FindViewById<ImageButton>(Resource.Id.btnTopRight);
             var btnBackToMainSpaceHeight =
                 (ScreenUtil.DpToPx(NAV_BUTTON_TOP_PADDING) +
-                 ScreenUtil.PxToDp(ScreenUtil.SafeInsetTopPx));
+                 ScreenUtil.SafeInsetTopPx);
             
             ((ConstraintLayout.LayoutParams) btnLeft.LayoutParameters).TopMargin = btnBackToMainSpaceHeight;
             // Called again so the profile button lays out with the new insets.

@@ -81,9 +81,8 @@ namespace Draravik.AndroidApp.Views
 
         public void Show()
         {
-            // Shifts the pop-up down by half the top safe inset, converted with PxToDp before it
-            // is passed as the offset.
-            Show(GravityFlags.Center, 0, ScreenUtil.PxToDp(ScreenUtil.SafeInsetTopPx / 2f));
+            // Shifts the pop-up down by half the top safe inset, in pixels.
+            Show(GravityFlags.Center, 0, ScreenUtil.SafeInsetTopPx / 2);
         }
 
         public void Show(GravityFlags gravityFlags, int x, int y)

@@ -55,7 +55,7 @@ namespace Draravik.AndroidApp.Views
 
 			// The top margin adds the top safe inset so the button sits below a notch or status
 			// cutout.
-			LayoutParameters = new ConstraintLayout.LayoutParams(ScreenUtil.DpToPx(_iconWidth), ScreenUtil.DpToPx(_iconHeight)) { TopToTop = 0, TopMargin = ScreenUtil.DpToPx(4f) + (int)ScreenUtil.PxToDp(ScreenUtil.SafeInsetTopPx) };
+			LayoutParameters = new ConstraintLayout.LayoutParams(ScreenUtil.DpToPx(_iconWidth), ScreenUtil.DpToPx(_iconHeight)) { TopToTop = 0, TopMargin = ScreenUtil.DpToPx(4f) + ScreenUtil.SafeInsetTopPx };
 			// Centres the button horizontally. For example, on a 1080px-wide screen where 62dp is
 			// 124px, X is 540 - 62 = 478.
 			SetX(ScreenUtil.WidthPixels / 2f - ScreenUtil.DpToPx(_iconWidth / 2f));
@@ -169,7 +169,7 @@ namespace Draravik.AndroidApp.Views
 						// text, this comes to about 155 + 100 = 255px.
 						var newWidth = ScreenUtil.DpToPx(_iconWidth + 15.43f) + bounds.Width();
 
-						LayoutParameters = new ConstraintLayout.LayoutParams((int)_wideIconWidth, ScreenUtil.DpToPx(_iconHeight)) { TopToTop = 0, TopMargin = ScreenUtil.DpToPx(4f) };
+						LayoutParameters = new ConstraintLayout.LayoutParams(ScreenUtil.DpToPx(_wideIconWidth), ScreenUtil.DpToPx(_iconHeight)) { TopToTop = 0, TopMargin = ScreenUtil.DpToPx(4f) + ScreenUtil.SafeInsetTopPx };
 						_frontImage.LayoutParameters = new RelativeLayout.LayoutParams(ScreenUtil.DpToPx(_wideIconWidth), ScreenUtil.DpToPx(_iconHeight));
 						if (type == UserIconAlert.Green)
 						{
@@ -264,7 +264,7 @@ namespace Draravik.AndroidApp.Views
 
 						// In this branch the final width is applied immediately, with no
 						// intermediate wide step.
-						LayoutParameters = new ConstraintLayout.LayoutParams(newWidth, ScreenUtil.DpToPx(_iconHeight)) { TopToTop = 0, TopMargin = ScreenUtil.DpToPx(4f) };
+						LayoutParameters = new ConstraintLayout.LayoutParams(newWidth, ScreenUtil.DpToPx(_iconHeight)) { TopToTop = 0, TopMargin = ScreenUtil.DpToPx(4f) + ScreenUtil.SafeInsetTopPx };
 						_frontImage.LayoutParameters = new RelativeLayout.LayoutParams(newWidth, ScreenUtil.DpToPx(_iconHeight));
 
 						if (type == UserIconAlert.Green)
