@@ -288,6 +288,8 @@ namespace Draravik.AndroidApp
         private INarrativeRenderer CreateNarrativeRenderer(object narrative, bool isReplay)
         {
             var accMan = (Android.Views.Accessibility.AccessibilityManager) GetSystemService(AccessibilityService);
+            var previousNarrative = _lastNarrative;
+            _lastNarrative = narrative;
             
             switch (narrative)
             {
@@ -319,8 +321,7 @@ namespace Draravik.AndroidApp
                 case Pause pause:
                     // Two pauses in a row under touch exploration: the second one is added as a
                     // replay, so a screen reader user is not held on back-to-back pauses.
-                    bool lastPauseWasZero = _lastNarrative is Pause;
-                    _lastNarrative = pause;
+                    bool lastPauseWasZero = previousNarrative is Pause;
                     var pauseBox = new PauseBox(this, _scroll, pause);
                     _scroll.AddContent(pauseBox, isReplay || (lastPauseWasZero && accMan.IsTouchExplorationEnabled), true);
                     return pauseBox;
