@@ -108,6 +108,7 @@ namespace Draravik.AndroidApp
             if (isReplay)
             {
                 End();
+                return;
             }
 
             Setup();
@@ -130,10 +131,17 @@ namespace Draravik.AndroidApp
 
             if (_pause.WaitTime > 0)
             {
-                // The delay completes off the UI thread, so End is posted back to the view. It is
-                // not cancelled by a tap, so End may run again after a tap has already ended the
-                // pause.
-                Task.Delay(_pause.WaitTime).ContinueWith(t => Post(() => End()));
+                // The delay completes off the UI thread, so End is posted back to the view; a
+                // pause already ended by a tap or focus is not ended again.
+                Task.Delay(_pause.WaitTime).ContinueWith(t => Post(() =>
+                {
+                    if (_finished)
+                    {
+                        return;
+                    }
+                    _finished = true;
+                    End();
+                }));
             }
 
             if (_pause.Type == PauseType.Bar)
