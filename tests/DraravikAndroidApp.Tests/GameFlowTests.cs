@@ -17,6 +17,8 @@ namespace DraravikAndroidApp.Tests
             var screen = phone.Until("tap gogameButton", "TextView \"An X marks the pass.\"");
             Assert.Contains("TextView \"The fire crackles. Night falls over the camp.\"\n    PauseBox \"...\"", screen.Replace("\r", ""));
             Assert.Contains("TextView \"The map shows the road north.\"", screen);
+            // The camp picture, 2400x1600 scaled to 3420 px wide, pans until its right edge meets the screen's.
+            Assert.Equal(3420 - Draravik.AndroidApp.Shared.ScreenUtil.WidthPixels, Device.CurrentActivity.FindViewById<Draravik.AndroidApp.Views.BackgroundView>(Draravik.AndroidApp.Resource.Id.backgroundView).ScrollX);
             Assert.DoesNotContain("ChoiceButton", phone.Command("wait 1000"));
             Assert.Contains("ChoiceButton \"Look around\"", phone.Until("tap ...", "ChoiceButton"));
         }
@@ -221,6 +223,10 @@ namespace DraravikAndroidApp.Tests
             Assert.Contains("Draravik is waiting: Count your gold before you set out.", reminders);
             Assert.Contains("== GameFlowActivity ==", phone.Until("tap Continue", "ChoiceButton"));
             Assert.Equal("no notifications scheduled", phone.Command("notifications"));
+            // Closing the settings refreshes the background the restored game showed, pan and all.
+            phone.Command("tap btnTopRight");
+            phone.Command("tap closeButton");
+            Assert.Equal(3420 - Draravik.AndroidApp.Shared.ScreenUtil.WidthPixels, Device.CurrentActivity.FindViewById<Draravik.AndroidApp.Views.BackgroundView>(Draravik.AndroidApp.Resource.Id.backgroundView).ScrollX);
             Assert.Contains("== MainActivity ==", phone.Command("back"));
         }
 

@@ -21,6 +21,7 @@ namespace Draravik.AndroidApp.Views
         private Bitmap? _currentBitmap;
         private float _currentScale;
         private PanMode _currentPan;
+        private ObjectAnimator? _panAnimator;
         public string? Filename { get; set; }
 
         public BackgroundView(Context context) : base(context)
@@ -135,6 +136,7 @@ namespace Draravik.AndroidApp.Views
                 fadeIn.SetDuration(panDuration);
                 fadeIn.SetInterpolator(new DecelerateInterpolator());
                 fadeIn.Start();
+                _panAnimator = fadeIn;
             }
             else
             {
@@ -147,10 +149,10 @@ namespace Draravik.AndroidApp.Views
             int initialPan = 0;
             if (pan == PanMode.FromRight && _currentBitmap != null)
             {
-                // Overflow past the view width. For example, a 1500 px wide scaled picture at
-                // scale 1.2 in a 1080 px view gives 1800 - 1080 = 720. Right starts at that offset
-                // and moves to 0.
-                initialPan = (int)Math.Round(_currentBitmap!.GetScaledWidth(Android.Content.Res.Resources.System!.DisplayMetrics!)  * _currentScale - Width);
+                // Overflow past the view width, or the screen width before the first layout. For
+                // example, a 1500 px wide scaled picture at scale 1.2 in a 1080 px view gives
+                // 1800 - 1080 = 720. Right starts at that offset and moves to 0.
+                initialPan = (int)Math.Round(_currentBitmap!.GetScaledWidth(Android.Content.Res.Resources.System!.DisplayMetrics!)  * _currentScale - (Width == 0 ? ScreenUtil.WidthPixels : Width));
             }
             return initialPan;
         }
@@ -169,14 +171,15 @@ namespace Draravik.AndroidApp.Views
                     {
                         return 0;
                     }
-                    return (int) Math.Round(_currentBitmap.GetScaledWidth(Android.Content.Res.Resources.System!.DisplayMetrics!) * _currentScale - Width);
+                    return (int) Math.Round(_currentBitmap.GetScaledWidth(Android.Content.Res.Resources.System!.DisplayMetrics!) * _currentScale - (Width == 0 ? ScreenUtil.WidthPixels : Width));
             }
         }
 
         public void ClearImage()
         {
             // Clears the view before disposing the bitmap so the view never draws a disposed
-            // bitmap.
+            // bitmap; a pan still running for the old picture stops.
+            _panAnimator?.Cancel();
             SetImageBitmap(null);
             Filename = null;
             _currentBitmap?.Dispose();
@@ -246,6 +249,7 @@ namespace Draravik.AndroidApp.Views
 
             SetImage(filename);
             ScrollX = GetEndPan(pan);
+            _currentPan = pan;
         }
 
         /// <summary>
