@@ -29,7 +29,8 @@ namespace Draravik.AndroidApp.Views
 
         public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object)
         {
-            container.RemoveView((View)@object);
+            // The pages belong to the layout and stay in the container, so InstantiateItem finds
+            // them again.
         }
 
         public override bool IsViewFromObject(View view, Java.Lang.Object @object) => view == @object;

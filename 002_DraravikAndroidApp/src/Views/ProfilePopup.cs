@@ -89,7 +89,7 @@ namespace Draravik.AndroidApp.Views
 		void ExpHelpButton_Click(object sender, EventArgs e)
 		{
 			// The help dialog is inset by a margin on each side and takes half the screen height.
-			var dialog = new GenericPopup(Context, ParentView, Lang.Training, Lang.TrainingText, Width - Constants.Margin * 2, Height = ScreenUtil.HeightPixels / 2);
+			var dialog = new GenericPopup(Context, ParentView, Lang.Training, Lang.TrainingText, Width - Constants.Margin * 2, ScreenUtil.HeightPixels / 2);
 			dialog.Show();
 		}
 
@@ -121,12 +121,12 @@ namespace Draravik.AndroidApp.Views
 
 			bar.Progress = actualProgress;
 
-			// Special case for player health
+			// Special case for player health; other stats keep the empty style at 0
 			if (stat.Id == "player.life" && x < 35)
 			{
 				bar.ProgressDrawable = Global.GetDrawable(Resource.Drawable.progress_bar_long_crit);
 			}
-			else
+			else if (x >= 1)
 			{
 				bar.ProgressDrawable = Global.GetDrawable(Resource.Drawable.progress_bar_long);
 			}

@@ -77,8 +77,9 @@ namespace Draravik.AndroidApp.Views
             SetFadingEdgeLength(dp / 3);
 
 
-            // Disable clipping to allow animations in and out of layout
-            _linear = new LinearLayout(Context);
+            // Disable clipping to allow animations in and out of layout. A peer made again for an
+            // existing view takes the layout it already holds.
+            _linear = ChildCount > 0 ? (LinearLayout)GetChildAt(0) : new LinearLayout(Context);
             _linear.Id = 7777;
             _linear.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
             _linear.Orientation = Orientation.Vertical;
@@ -110,7 +111,8 @@ namespace Draravik.AndroidApp.Views
 
             // Base AddView is used because all story content goes into the inner layout through
             // AddContent.
-            base.AddView(_linear);
+            if (_linear.Parent == null)
+                base.AddView(_linear);
 
             VerticalScrollBarEnabled = false;
 
@@ -203,11 +205,16 @@ namespace Draravik.AndroidApp.Views
                 Post(() =>
                 {
                     // A new animator starts only when the target changes; the stored target is
-                    // never reset, so a later request for that same position does not animate.
+                    // cleared when the animation ends, so a later request for it animates again.
                     if (_currentlyAnimatingScrollYTo != targetScrollY)
                     {
                         var the_anim = global::Android.Animation.ObjectAnimator.OfInt(this, "scrollY", targetScrollY);
                         the_anim.SetDuration(ScrollDuration);
+                        the_anim.AnimationEnd += (s, e) =>
+                        {
+                            if (_currentlyAnimatingScrollYTo == targetScrollY)
+                                _currentlyAnimatingScrollYTo = -1;
+                        };
                         the_anim.Start();
                         // Keep track of target
                         _currentlyAnimatingScrollYTo = targetScrollY;

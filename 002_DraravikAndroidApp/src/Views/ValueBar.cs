@@ -67,8 +67,8 @@ namespace Draravik.AndroidApp.Views
             {
                 var newWidth = (int)Math.Round(MeasuredWidth * (value / Max));
 
-                // A value of zero or less leaves the width unchanged, so the bar never shrinks
-                // back to empty.
+                // A value of zero or less empties a measured bar; an unmeasured one is left as it
+                // is.
                 if (newWidth > 0)
                 {
                     var min = ScreenUtil.DpToPx(20);
@@ -80,6 +80,11 @@ namespace Draravik.AndroidApp.Views
                     }
                     _bar.LayoutParameters.Width = newWidth;
                     _bar.SetMinimumWidth(newWidth);
+                }
+                else if (MeasuredWidth > 0)
+                {
+                    _bar.LayoutParameters.Width = 0;
+                    _bar.SetMinimumWidth(0);
                 }
             });
         }
