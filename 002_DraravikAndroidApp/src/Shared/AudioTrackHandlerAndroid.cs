@@ -113,6 +113,11 @@ namespace Draravik.AndroidApp.Shared
                     x.Mute();
                 }
             });
+            // The chained next player takes over at the loop's end, so it is muted too.
+            if (_nextPlayer != null && !_nextPlayer.Released)
+            {
+                _nextPlayer.Mute();
+            }
         }
 
         public override void UnMute()
@@ -124,6 +129,10 @@ namespace Draravik.AndroidApp.Shared
                     x.Unmute();
                 }
             });
+            if (_nextPlayer != null && !_nextPlayer.Released)
+            {
+                _nextPlayer.Unmute();
+            }
         }
 
         public override void Pause()
@@ -160,6 +169,10 @@ namespace Draravik.AndroidApp.Shared
 
         private void StopInternal(int fadeTime = 0, bool popQueueOnComplete = true)
         {
+            // The chained next player of a loop is not in the list; it is released here.
+            _nextPlayer?.Release();
+            _nextPlayer = null;
+
             foreach (var player in _players.ToArray())
             {
                 if (!player.Released)
@@ -185,9 +198,11 @@ namespace Draravik.AndroidApp.Shared
                         // A new token is made for this fade out, since the old one has just been
                         // cancelled.
                         player.TokenSource = new CancellationTokenSource();
+                        // The end of the fade is posted to the UI thread, where the list and the
+                        // queue are used.
                         Task.Run(async () =>
                         {
-                            await Fade(player, player.Volume, 0, fadeTime, player.TokenSource.Token, () =>
+                            await Fade(player, player.Volume, 0, fadeTime, player.TokenSource.Token, () => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
                             {
                                 player.TokenSource.Cancel();
                                 player.Stop();
@@ -198,7 +213,7 @@ namespace Draravik.AndroidApp.Shared
                                 }
 
                                 player.Release();
-                            });
+                            }));
                         });
                     }
                 }
@@ -237,10 +252,11 @@ namespace Draravik.AndroidApp.Shared
             player.Start();
             _players.Add(player);
 
-            // The earlier next player is replaced, now with the right volume; the first one is
-            // never started or released here.
+            // The earlier next player is replaced, now with the right volume; the first one was
+            // never started and is released.
             if (loop == LoopMode.Cycle)
             {
+                _nextPlayer.Release();
                 _nextPlayer = CreateNewPlayer(filename, true);
                 _nextPlayer.SetVolume(amplitude, amplitude);
                 player.SetNextMediaPlayer(_nextPlayer);
@@ -296,6 +312,10 @@ namespace Draravik.AndroidApp.Shared
                 // Create new next handler
                 _players.Add(_nextPlayer);
                 var newNext = CreateNewPlayer(player.Filename, true);
+                if (_nextPlayer.Muted)
+                {
+                    newNext.Mute();
+                }
                 _nextPlayer.SetNextMediaPlayer(newNext);
                 _nextPlayer = newNext;
             }
@@ -347,14 +367,20 @@ namespace Draravik.AndroidApp.Shared
                 }
             }
 
+            // The loop ends on reaching the target before applying it, so it is applied here.
+            if (!_token.IsCancellationRequested && !player.Released)
+            {
+                player.SetVolume(LoudnessToAmplitude(to), LoudnessToAmplitude(to));
+            }
+
             completion?.Invoke();
         }
 
         private float LoudnessToAmplitude(float loudness)
         {
-            // Maps a 0–1 loudness onto a log scale: 1 gives 1, 0.1 gives 0.5, and 0.01 gives 0.
-            // Zero gives negative infinity and values under 0.01 come out negative.
-            return (float)(Math.Log10(loudness * 100) / Math.Log10(100));
+            // Maps a 0–1 loudness onto a log scale: 1 gives 1, 0.1 gives 0.5, and 0.01 and below,
+            // zero included, give 0.
+            return (float)Math.Max(0, Math.Log10(loudness * 100) / Math.Log10(100));
         }
     }
 }

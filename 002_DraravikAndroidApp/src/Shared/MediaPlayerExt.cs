@@ -27,6 +27,8 @@ namespace Draravik.AndroidApp.Shared
 
         public float Volume { get; private set; }
 
+        public bool Muted => _muted;
+
         public CancellationTokenSource TokenSource
         {
             get => _tokenSource;
