@@ -95,14 +95,23 @@ namespace EvsaVexCore.Tests
             Assert.Equal("Gold +3", bubble.Text);
         }
 
-        [Fact]
-        public void CombatRunsTurnsUntilOneSideIsDown()
+        /// <summary>
+        /// A player faces a wolf; the player, quicker, takes the first turn.
+        /// </summary>
+        private static Story WolfStory()
         {
             var story = Story();
             story.InitialCharacters.Add(new EvsaVex.Core.Model.Actions.Combat.Character("player") { IsPlayer = true });
             story.InitialCharacters.Add(new EvsaVex.Core.Model.Actions.Combat.Character("wolf"));
             foreach (var (key, value) in new[] { ("player.life", 10), ("player.life.currentmax", 10), ("player.dexterity", 9), ("wolf.life", 5), ("wolf.life.currentmax", 5), ("wolf.dexterity", 3) })
                 story.InitialVariables[key] = value;
+            return story;
+        }
+
+        [Fact]
+        public void CombatRunsTurnsUntilOneSideIsDown()
+        {
+            var story = WolfStory();
             var combat = new CombatAction { Id = "fight", PlayerWin = new ActionGroup(new FableAction[] { Text("The wolf flees.") }) };
             combat.Combatants.Add(new EvsaVex.Core.Model.Actions.Combat.Combatant { CharacterId = "player", Team = "us", PrimaryItem = new Item("sword"),
                 Choices = Choices(Choice("strike", "Strike", new DecrementVariable { Key = "wolf.life", DecrementBy = "5" }, new EndTurn())) });
@@ -119,11 +128,7 @@ namespace EvsaVexCore.Tests
         [Fact]
         public void AStoredWeaponChoiceAsksAfreshInEachFightAndIdleFightsEnd()
         {
-            var story = Story();
-            story.InitialCharacters.Add(new EvsaVex.Core.Model.Actions.Combat.Character("player") { IsPlayer = true });
-            story.InitialCharacters.Add(new EvsaVex.Core.Model.Actions.Combat.Character("wolf"));
-            foreach (var (key, value) in new[] { ("player.life", 10), ("player.life.currentmax", 10), ("player.dexterity", 9), ("wolf.life", 5), ("wolf.life.currentmax", 5), ("wolf.dexterity", 3) })
-                story.InitialVariables[key] = value;
+            var story = WolfStory();
             story.InitialItems.Add(new Item("sword") { CombatItemType = CombatItemType.Single });
             story.InitialItems.Add(new Item("axe") { CombatItemType = CombatItemType.Single });
             story.InitialVariables["sword.location"] = Constants.InventoryLocation;
