@@ -114,10 +114,7 @@ namespace Draravik.AndroidApp.Shared
                 }
             });
             // The chained next player takes over at the loop's end, so it is muted too.
-            if (_nextPlayer != null && !_nextPlayer.Released)
-            {
-                _nextPlayer.Mute();
-            }
+            _nextPlayer?.Mute();
         }
 
         public override void UnMute()
@@ -129,10 +126,7 @@ namespace Draravik.AndroidApp.Shared
                     x.Unmute();
                 }
             });
-            if (_nextPlayer != null && !_nextPlayer.Released)
-            {
-                _nextPlayer.Unmute();
-            }
+            _nextPlayer?.Unmute();
         }
 
         public override void Pause()

@@ -10,7 +10,6 @@ namespace Draravik.AndroidApp.Shared
     public class MediaPlayerExt : MediaPlayer
     {
         private CancellationTokenSource _tokenSource = new CancellationTokenSource();
-        private bool _muted;
 
         public string Filename { get; set; }
 
@@ -27,7 +26,7 @@ namespace Draravik.AndroidApp.Shared
 
         public float Volume { get; private set; }
 
-        public bool Muted => _muted;
+        public bool Muted { get; private set; }
 
         public CancellationTokenSource TokenSource
         {
@@ -48,19 +47,19 @@ namespace Draravik.AndroidApp.Shared
         public override void SetVolume(float leftVolume, float rightVolume)
         {
             Volume = leftVolume;
-            if (!_muted)
+            if (!Muted)
                 base.SetVolume(leftVolume, rightVolume);
         }
 
         public void Mute()
         {
-            _muted = true;
+            Muted = true;
             base.SetVolume(0, 0);
         }
 
         public void Unmute()
         {
-            _muted = false;
+            Muted = false;
             base.SetVolume(Volume, Volume);
         }
     }

@@ -149,12 +149,19 @@ namespace Draravik.AndroidApp.Views
             int initialPan = 0;
             if (pan == PanMode.FromRight && _currentBitmap != null)
             {
-                // Overflow past the view width, or the screen width before the first layout. For
-                // example, a 1500 px wide scaled picture at scale 1.2 in a 1080 px view gives
-                // 1800 - 1080 = 720. Right starts at that offset and moves to 0.
-                initialPan = (int)Math.Round(_currentBitmap!.GetScaledWidth(Android.Content.Res.Resources.System!.DisplayMetrics!)  * _currentScale - (Width == 0 ? ScreenUtil.WidthPixels : Width));
+                // Right starts at the full overflow and moves to 0.
+                initialPan = GetOverflow();
             }
             return initialPan;
+        }
+
+        /// <summary>
+        /// Overflow past the view width, or the screen width before the first layout. For example,
+        /// a 1500 px wide scaled picture at scale 1.2 in a 1080 px view gives 1800 - 1080 = 720.
+        /// </summary>
+        private int GetOverflow()
+        {
+            return (int)Math.Round(_currentBitmap!.GetScaledWidth(Android.Content.Res.Resources.System!.DisplayMetrics!) * _currentScale - (Width == 0 ? ScreenUtil.WidthPixels : Width));
         }
 
         private int GetEndPan(PanMode pan)
@@ -171,7 +178,7 @@ namespace Draravik.AndroidApp.Views
                     {
                         return 0;
                     }
-                    return (int) Math.Round(_currentBitmap.GetScaledWidth(Android.Content.Res.Resources.System!.DisplayMetrics!) * _currentScale - (Width == 0 ? ScreenUtil.WidthPixels : Width));
+                    return GetOverflow();
             }
         }
 
