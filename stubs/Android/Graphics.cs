@@ -304,6 +304,7 @@ namespace Android.Media
         private string _source;
         private int _playId;
         private MediaPlayer _next;
+        private bool _released;
 
         public bool IsPlaying { get; private set; }
 
@@ -337,9 +338,12 @@ namespace Android.Media
                 throw new IOException("Prepare failed: no file " + _source);
         }
 
+        /// <summary>
+        /// A released player is not started, neither here nor as a chained next player.
+        /// </summary>
         public void Start()
         {
-            if (IsPlaying)
+            if (IsPlaying || _released)
                 return;
             IsPlaying = true;
             var id = ++_playId;
@@ -373,6 +377,7 @@ namespace Android.Media
 
         public virtual void Release()
         {
+            _released = true;
             IsPlaying = false;
             _playId++;
         }

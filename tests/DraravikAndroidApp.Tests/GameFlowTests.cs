@@ -95,6 +95,10 @@ namespace DraravikAndroidApp.Tests
                 Assert.Contains($"completed {folder}/a.mp3\nmedia: play {folder}/b.mp3", log);
                 Assert.Contains($"completed {folder}/loop.mp3\nmedia: play {folder}/loop.mp3", log);
 
+                // The loop's later wraps are long, so the playing track can't end during the fade.
+                Device.TrackLengthMs = 180000;
+                Device.Wait(1000);
+                Device.TakeLog();
                 audio.Stop("story-music", 300);
                 Device.Wait(1000);
                 Assert.Contains($"media: stop {folder}/loop.mp3", string.Join("\n", Device.TakeLog()));
