@@ -94,9 +94,7 @@ namespace EvsaVex.Core.Calculation
                     var token = match.Groups["token"].Value;
                     // The variable's text is spliced in raw, so it is parsed as expression syntax,
                     // not as a quoted string.
-                    var value = game.Variables.GetAsString(token);
-
-                    return value;
+                    return game.Variables.GetAsString(token);
                 });
                 _hasTokens = true;
             }
@@ -140,8 +138,7 @@ namespace EvsaVex.Core.Calculation
             if (retValue is decimal) return (decimal) retValue;
             if (retValue is double)
             {
-                var v = (double)retValue;
-                return Convert.ToDecimal(Math.Round(v, 4));
+                return Convert.ToDecimal(Math.Round((double)retValue, 4));
             }
 
             if (retValue is int) return Convert.ToDecimal(retValue);
@@ -158,8 +155,8 @@ namespace EvsaVex.Core.Calculation
         {
             // Letters and underscore may start a name; digits and dots may only continue one, so a
             // number such as 3.5 is copied unchanged.
-            var idMarkerRx = new Regex(@"[a-zæøåA-ZÆØÅ_]+");
-            var chRx = new Regex(@"[a-zæøåA-ZÆØÅ._0-9]+");
+            var nameStartRx = new Regex(@"[a-zæøåA-ZÆØÅ_]+");
+            var nameCharRx = new Regex(@"[a-zæøåA-ZÆØÅ._0-9]+");
             // A quote opens a string literal copied verbatim; @ or # starts an id copied verbatim
             // up to and including the next non-name character.
             var markerRx = new Regex(@"[@#']+");
@@ -185,7 +182,7 @@ namespace EvsaVex.Core.Calculation
 
                 if (inId)
                 {
-                    if (!chRx.IsMatch(input[idx].ToString()))
+                    if (!nameCharRx.IsMatch(input[idx].ToString()))
                         inId = false;
                     sb.Append(input[idx]);
                     idx++;
@@ -215,7 +212,7 @@ namespace EvsaVex.Core.Calculation
                         continue;
                     }
 
-                    if (!idMarkerRx.IsMatch(input[idx].ToString()))
+                    if (!nameStartRx.IsMatch(input[idx].ToString()))
                     {
                         sb.Append(input[idx]);
                         idx++;
@@ -227,7 +224,7 @@ namespace EvsaVex.Core.Calculation
                     continue;
                 }
 
-                if (!chRx.IsMatch(input[idx].ToString()))
+                if (!nameCharRx.IsMatch(input[idx].ToString()))
                 {
                     // A name immediately followed by '(' is a function call and a keyword is an
                     // operator; both stay bare. E.g. "strength > 3 and dice(6)" becomes

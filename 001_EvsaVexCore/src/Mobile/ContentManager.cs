@@ -164,11 +164,11 @@ namespace EvsaVex.Core.Mobile
                     {
                         progressType = ProgressType.DownloadingExtraContent;
                     }
-                    var processP = percent * contentPiece.ProgressScale / _packageIds.Length;
-                    if (processP > lastProgress)
+                    var pieceProgress = percent * contentPiece.ProgressScale / _packageIds.Length;
+                    if (pieceProgress > lastProgress)
                     {
-                        lastProgress = processP;
-                        progress.Report(totalProgress + processP, progressType);
+                        lastProgress = pieceProgress;
+                        progress.Report(totalProgress + pieceProgress, progressType);
                     }
 
                 }));
@@ -432,8 +432,7 @@ namespace EvsaVex.Core.Mobile
         {
             // Get from app data
             var fileName = ident + "_" + ver + "-" + rev + ".zip";
-            var stream = _helper.OpenAsset(fileName);
-            return stream;
+            return _helper.OpenAsset(fileName);
         }
 
         async Task<Stream> RetrieveContentFromInternet(string ident, int ver, int rev, Action<int> progress)
@@ -509,8 +508,7 @@ namespace EvsaVex.Core.Mobile
                     }
 
                     // Success
-                    var fileStream = File.OpenRead(zipPath);
-                    return fileStream;
+                    return File.OpenRead(zipPath);
                 }
                 catch (Exception ex)
                 {

@@ -56,15 +56,15 @@ namespace EvsaVex.Core.Mobile
 
             if (GetCurrentLanguage() == "da")
             {
-                var saveGamePath2 = GetLocalizedPath(Path.Combine(UserDataPath, name + ".json"), fallback: true);
-                if (File.Exists(saveGamePath2))
+                var fallbackSaveGamePath = GetLocalizedPath(Path.Combine(UserDataPath, name + ".json"), fallback: true);
+                if (File.Exists(fallbackSaveGamePath))
                 {
-                    File.Delete(saveGamePath2);
+                    File.Delete(fallbackSaveGamePath);
                 }
-                var progressPath2 = GetLocalizedPath(Path.Combine(UserDataPath, name + "-progress.json"), fallback: true);
-                if (File.Exists(progressPath2))
+                var fallbackProgressPath = GetLocalizedPath(Path.Combine(UserDataPath, name + "-progress.json"), fallback: true);
+                if (File.Exists(fallbackProgressPath))
                 {
-                    File.Delete(progressPath2);
+                    File.Delete(fallbackProgressPath);
                 }
             }
         }
@@ -97,10 +97,10 @@ namespace EvsaVex.Core.Mobile
 
             if (GetCurrentLanguage() == "da")
             {
-                var saveListPath2 = GetLocalizedPath(Path.Combine(UserDataPath, "__savelist.json"), fallback: true);
-                if (File.Exists(saveListPath2))
+                var fallbackSaveListPath = GetLocalizedPath(Path.Combine(UserDataPath, "__savelist.json"), fallback: true);
+                if (File.Exists(fallbackSaveListPath))
                 {
-                    File.Delete(saveListPath2);
+                    File.Delete(fallbackSaveListPath);
                 }
             }
         }

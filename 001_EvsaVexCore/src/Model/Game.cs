@@ -365,16 +365,16 @@ namespace EvsaVex.Core.Model
                 }
 
                 //Handle profile icon notifications:
-                if ((narrative is Bubble) && ((Bubble)narrative).AffectProfileIcon)
+                if (narrative is Bubble bubble && bubble.AffectProfileIcon)
                 {
-                    if (string.IsNullOrEmpty(((Bubble)narrative).ProfileIconText))
+                    if (string.IsNullOrEmpty(bubble.ProfileIconText))
                     {
                         Variables.Set("fable.current_profile_icon_text", null);
                     }
                     else
                     {
-                        Variables.Set("fable.current_profile_icon_text", ((Bubble)narrative).ProfileIconText);
-                        Variables.Set("fable.current_profile_icon_type", ((Bubble)narrative).Type);
+                        Variables.Set("fable.current_profile_icon_text", bubble.ProfileIconText);
+                        Variables.Set("fable.current_profile_icon_type", bubble.Type);
                     }
                 }
                 if(narrative is ClearProfileNotification)

@@ -1,7 +1,7 @@
 namespace EvsaVex.Core.Model
 {
     /// <summary>
-    /// Plain data holder; the code shown never interprets its fields.
+    /// Plain data holder.
     /// </summary>
     public class Modifier
     {

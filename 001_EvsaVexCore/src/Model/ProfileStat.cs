@@ -20,26 +20,24 @@ namespace EvsaVex.Core.Model
         public int LevelUp { get => Vars.GetAsInt(Key("levelup")); set => Vars.Set(Key("levelup"), value); }
 
         /// <summary>
-        /// Adds s to Current, clamped at 0 and, unless allowed, at CurrentMax. Returns the change
-        /// actually applied, for example Current 8, CurrentMax 10, s = 5 gives 10 and returns 2.
+        /// Adds delta to Current, clamped at 0 and, unless allowed, at CurrentMax. Returns the change
+        /// actually applied, for example Current 8, CurrentMax 10, delta 5 gives 10 and returns 2.
         /// </summary>
-        public double ApplyDelta(double s, bool allowMoreThanMax = false)
+        public double ApplyDelta(double delta, bool allowMoreThanMax = false)
         {
-            // Despite the name, this holds the value before the change, used to compute the
-            // applied delta.
-            double delta = Current;
-            Current += s;
+            double previous = Current;
+            Current += delta;
             if (Current < 0)
             {
                 Current = 0;
-                return -delta;
+                return -previous;
             }
             if (!allowMoreThanMax && Current > CurrentMax)
             {
                 Current = CurrentMax;
-                return CurrentMax - delta;
+                return CurrentMax - previous;
             }
-            return s;
+            return delta;
         }
     }
 }

@@ -2,20 +2,20 @@ using System;
 using System.Collections.Generic;
 using EvsaVex.Core.Expressive.Helpers;
 
-namespace Expressive.Expressions
+namespace EvsaVex.Core.Expressive.Expressions
 {
     /// <summary>
     ///   Represents a unary mathematical expression, e.g. -1, +2
     /// </summary>
-    internal class UnaryExpression : EvsaVex.Core.Expressive.Expressions.IExpression
+    internal class UnaryExpression : IExpression
     {
-        private readonly EvsaVex.Core.Expressive.Expressions.IExpression _expression;
+        private readonly IExpression _expression;
         private readonly UnaryExpressionType _expressionType;
 
         /// <summary>
         ///   Initialises a new instance of the <see cref="UnaryExpression" /> class.
         /// </summary>
-        internal UnaryExpression(UnaryExpressionType type, EvsaVex.Core.Expressive.Expressions.IExpression expression)
+        internal UnaryExpression(UnaryExpressionType type, IExpression expression)
         {
             _expressionType = type;
             _expression = expression;

@@ -1,4 +1,4 @@
-namespace Expressive.Expressions
+namespace EvsaVex.Core.Expressive.Expressions
 {
     /// <summary>
     /// Operators that apply to a single operand.

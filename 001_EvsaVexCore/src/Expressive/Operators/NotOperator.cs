@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EvsaVex.Core.Expressive.Exceptions;
 using EvsaVex.Core.Expressive.Expressions;
-using Expressive.Expressions;
 
 namespace EvsaVex.Core.Expressive.Operators
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using EvsaVex.Core.Expressive.Expressions;
-using Expressive.Expressions;
 
 namespace EvsaVex.Core.Expressive.Operators
 {

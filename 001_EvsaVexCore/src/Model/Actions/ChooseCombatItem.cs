@@ -109,7 +109,7 @@ namespace EvsaVex.Core.Model.Actions
                                              && //filter for combats with specific qualities
                                              (combat.AllowedWeapons == null || combat.AllowedWeapons.Length == 0 ||
                                               combat.AllowedWeapons.Any(aw => aw.StartsWith("#") && x.Tags.Any(t => t == aw.Substring(1))) ||
-                                              combat.AllowedWeapons.Any(aw2 => aw2.StartsWith("@") && aw2.Substring(1) == x.Id)))
+                                              combat.AllowedWeapons.Any(aw => aw.StartsWith("@") && aw.Substring(1) == x.Id)))
                             .ToArray();
         }
     }

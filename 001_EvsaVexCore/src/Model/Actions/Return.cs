@@ -23,10 +23,10 @@ namespace EvsaVex.Core.Model.Actions
                 var act = game.Find(popped.Id);
                 if (act != null)
                 {
-                    if (act is ActionGroup)
+                    if (act is ActionGroup group)
                     {
                         // Only ActionGroup frames resume. Any other target is dropped silently.
-                        ar.Append((act as ActionGroup).ExecuteChildActions(game, popped.Index + 1));
+                        ar.Append(group.ExecuteChildActions(game, popped.Index + 1));
                     }
                 }
             }

@@ -129,8 +129,7 @@ namespace EvsaVex.Core.Model.Choices
             // A choice that leads to no further choices returns the player to the parent's menu.
             if (!results.HasChoices())
             {
-                var jtaction = new JumpToParentChoice {Choice = this};
-                results.Append(jtaction.ExecuteOuter(game));
+                results.Append(new JumpToParentChoice {Choice = this}.ExecuteOuter(game));
             }
 
             return new ActionResult(AdjustNarratives(results.Narratives, results.Choices, game), results.Choices);
