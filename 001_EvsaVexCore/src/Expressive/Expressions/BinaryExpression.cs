@@ -77,7 +77,7 @@ namespace EvsaVex.Core.Expressive.Expressions
         private int? Compare(object left, object right)
         {
             if (left == null || right == null)
-                return left == right ? 0 : (int?)null;
+                return left == right ? 0 : null;
 
             var x = Numbers.ToNumber(left);
             var y = Numbers.ToNumber(right);
