@@ -39,7 +39,7 @@ namespace Draravik.AndroidApp
             Alpha = 0f;
             // Starts near the bottom, three pause-button heights above the screen edge, so the
             // upward drift in Run has room to travel.
-            SetY((float)(ScreenUtil.HeightPixels - Constants.PauseButtonHeight * 3));
+            SetY(ScreenUtil.HeightPixels - Constants.PauseButtonHeight * 3);
 
             // Bubble spans 85% of the screen width and is centred: on a 1080 px wide screen, width
             // is 918 and X is 540 - 459 = 81.

@@ -530,7 +530,7 @@ namespace Draravik.AndroidApp
 
                 if (_textbox.AppendPauseBarSpace)
                 {
-                    ((MarginLayoutParams)((LinearLayout.LayoutParams)LayoutParameters)).
+                    ((LinearLayout.LayoutParams)LayoutParameters).
                         BottomMargin -= Constants.BoxSpacing + Constants.PauseButtonHeight + Constants.BoxSpacing;
                 }
 

@@ -65,14 +65,14 @@ namespace Draravik.AndroidApp
 
             // Top margin of the nav buttons: a fixed 4 dp padding plus the cut-out safe inset.
             // OnApplyWindowInsets works it out again once the real insets are known.
-            var btnBackToMainSpaceHeight =
+            var navButtonTopMargin =
                 (ScreenUtil.DpToPx(NAV_BUTTON_TOP_PADDING) +
                  ScreenUtil.SafeInsetTopPx);
 
             var topLeft = FindViewById<ImageButton>(Resource.Id.btnBackToMain);
             topLeft.ContentDescription = Lang.AccessibilityBackToMain;
 
-            ((ConstraintLayout.LayoutParams) topLeft.LayoutParameters).TopMargin = btnBackToMainSpaceHeight;
+            ((ConstraintLayout.LayoutParams) topLeft.LayoutParameters).TopMargin = navButtonTopMargin;
             topLeft.Click += (sender, args) =>
             {
                 var intent = new Intent(this, typeof(MainActivity));
@@ -92,7 +92,7 @@ namespace Draravik.AndroidApp
             profileButton.Setup();
 
             var hintsBtn = FindViewById<ImageButton>(Resource.Id.btnHints);
-            ((ConstraintLayout.LayoutParams) hintsBtn.LayoutParameters).TopMargin = btnBackToMainSpaceHeight;
+            ((ConstraintLayout.LayoutParams) hintsBtn.LayoutParameters).TopMargin = navButtonTopMargin;
             hintsBtn.ContentDescription = Lang.AccessibilityHintsHelp;
             hintsBtn.Click += (sender, args) =>
             {
@@ -101,7 +101,7 @@ namespace Draravik.AndroidApp
             };
 
             var settingsBtn = FindViewById<ImageButton>(Resource.Id.btnTopRight);
-            ((ConstraintLayout.LayoutParams) settingsBtn.LayoutParameters).TopMargin = btnBackToMainSpaceHeight;
+            ((ConstraintLayout.LayoutParams) settingsBtn.LayoutParameters).TopMargin = navButtonTopMargin;
             settingsBtn.ContentDescription = Lang.AccessibilitySettings;
             settingsBtn.Click += (sender, args) =>
             {
@@ -251,7 +251,7 @@ namespace Draravik.AndroidApp
             _scroll.Clear(true, null);
             // Same top space as in OnCreate: 70% of the screen height, so on a 2000 px screen the
             // first content starts 1400 px down.
-            _scroll.AddSpace((int) Math.Round(ScreenUtil.HeightPixels * 0.7f), true);
+            _scroll.AddSpace((int) Math.Round(ScreenUtil.HeightPixels * SPACE_TOP_PERCENTAGE), true);
             _queue.Clear();
             _queue.Game = game;
             EnqueueChoiceResult(_game.Start());
@@ -312,9 +312,7 @@ namespace Draravik.AndroidApp
                     _scroll.AddContent(newBox, isReplay, true);
                     return newBox;
                 case BackgroundImage img:
-                    var backgroundPerformer =
-                        new BackgroundPerformer(img, _backgroundView);
-                    return backgroundPerformer;
+                    return new BackgroundPerformer(img, _backgroundView);
                 // Images in the story make no view here; they render as a no-op.
                 case Image _:
                     return new DummNarrativeRenderer();
@@ -326,20 +324,15 @@ namespace Draravik.AndroidApp
                     _scroll.AddContent(pauseBox, isReplay || (lastPauseWasZero && accMan.IsTouchExplorationEnabled), true);
                     return pauseBox;
                 case Sound sound:
-                    var soundPerformer = new SoundPerformer(sound);
-                    return soundPerformer;
+                    return new SoundPerformer(sound);
                 case StopSound stopSound:
-                    var stopSoundPerformer = new StopSoundPerformer(stopSound);
-                    return stopSoundPerformer;
+                    return new StopSoundPerformer(stopSound);
                 case ClearStage clearStage:
-                    var clearStagePerformer = new ClearStagePerformer(clearStage, _scroll, _backgroundView);
-                    return clearStagePerformer;
+                    return new ClearStagePerformer(clearStage, _scroll, _backgroundView);
                 case ProfileNotification profileNotification:
-                    var profileNotificationPerformer = new ProfileNotificationPerformer(profileNotification, FindViewById<ProfileButton>(Resource.Id.profileButton));
-                    return profileNotificationPerformer;
+                    return new ProfileNotificationPerformer(profileNotification, FindViewById<ProfileButton>(Resource.Id.profileButton));
                 case ClearProfileNotification clearProfileNotification:
-                    var clearProfileNotificationPerformer = new ClearProfileNotificationPerformer(clearProfileNotification, FindViewById<ProfileButton>(Resource.Id.profileButton));
-                    return clearProfileNotificationPerformer;
+                    return new ClearProfileNotificationPerformer(clearProfileNotification, FindViewById<ProfileButton>(Resource.Id.profileButton));
                 case Bubble bubble:
                     // Without touch exploration the bubble is a floating view anchored to the
                     // profile button; with it, a ContentBox in the scroll takes its place so the
@@ -373,14 +366,11 @@ namespace Draravik.AndroidApp
                     _scroll.AddContent(bubbleTextShort, isReplay, true);
                     return bubbleTextShort;
                 case ShowContentPurchasing showContentPurchasing:
-                    var showContentPurchasingPerformer = new ShowContentPurchasingPerformer(showContentPurchasing, this);
-                    return showContentPurchasingPerformer;
+                    return new ShowContentPurchasingPerformer(showContentPurchasing, this);
                 case ShowAboutBox showAboutBox:
-                    var aboutPurchasingPerformer = new ShowAboutBoxPerformer(showAboutBox, this);
-                    return aboutPurchasingPerformer;
+                    return new ShowAboutBoxPerformer(showAboutBox, this);
                 case RatingPrompt ratingPrompt:
-                    var ratingPromptPerformer = new RatingPromptPerformer(ratingPrompt, this);
-                    return ratingPromptPerformer;
+                    return new RatingPromptPerformer(ratingPrompt, this);
                 case Choice[] choices:
                     var choicesView = new ChoicesView(this, 
                         choices.Select(c => new ChoiceDisplay(c, _game, choiceMade => 
@@ -427,16 +417,16 @@ namespace Draravik.AndroidApp
             var btnLeft = FindViewById<ImageButton>(Resource.Id.btnBackToMain);
             var profileBtn = FindViewById<ProfileButton>(Resource.Id.profileButton);            
             var hintsBtn = FindViewById<ImageButton>(Resource.Id.btnHints);
-            var helpBtn = FindViewById<ImageButton>(Resource.Id.btnTopRight);
-            var btnBackToMainSpaceHeight =
+            var settingsBtn = FindViewById<ImageButton>(Resource.Id.btnTopRight);
+            var navButtonTopMargin =
                 (ScreenUtil.DpToPx(NAV_BUTTON_TOP_PADDING) +
                  ScreenUtil.SafeInsetTopPx);
             
-            ((ConstraintLayout.LayoutParams) btnLeft.LayoutParameters).TopMargin = btnBackToMainSpaceHeight;
+            ((ConstraintLayout.LayoutParams) btnLeft.LayoutParameters).TopMargin = navButtonTopMargin;
             // Called again so the profile button lays out with the new insets.
             profileBtn.Setup();
-            ((ConstraintLayout.LayoutParams) hintsBtn.LayoutParameters).TopMargin = btnBackToMainSpaceHeight;            
-            ((ConstraintLayout.LayoutParams) helpBtn.LayoutParameters).TopMargin = btnBackToMainSpaceHeight;
+            ((ConstraintLayout.LayoutParams) hintsBtn.LayoutParameters).TopMargin = navButtonTopMargin;            
+            ((ConstraintLayout.LayoutParams) settingsBtn.LayoutParameters).TopMargin = navButtonTopMargin;
 
             return ViewCompat.OnApplyWindowInsets (v, insets);
         }

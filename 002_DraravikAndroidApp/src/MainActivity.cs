@@ -150,8 +150,8 @@ namespace Draravik.AndroidApp
 
                         if (appContext.Storage.HasSaveGame("current", currentLang))
                         {
-                            var langpopup = new GenericPopup(this, _baseLayout, Lang.LanguageChangedHeading, Lang.LanguageChangedText, 0, 0);
-                            langpopup.Show();
+                            var popup = new GenericPopup(this, _baseLayout, Lang.LanguageChangedHeading, Lang.LanguageChangedText, 0, 0);
+                            popup.Show();
                         }
                     }
                 };
@@ -196,8 +196,8 @@ namespace Draravik.AndroidApp
 
             FindViewById<Button>(Resource.Id.aboutButton).Click += (sender, args) =>
             {
-                var langpopup = new AboutPopup(this, _baseLayout);
-                langpopup.Show();
+                var aboutPopup = new AboutPopup(this, _baseLayout);
+                aboutPopup.Show();
             };
 
             var copyright = FindViewById<AppCompatTextView>(Resource.Id.copyrightLabel);
@@ -259,15 +259,15 @@ namespace Draravik.AndroidApp
 
             _existingGame = ((Global)global::Android.App.Application.Context).Storage.HasSaveGame("current");
             goGameButton.Text = _existingGame ? Lang.ContinueGame : Lang.NewGame;
-            var triggerTodoPopupButton = FindViewById<Button>(Resource.Id.todoButton);
-            triggerTodoPopupButton.Enabled = _existingGame;
+            var loadCheckpointButton = FindViewById<Button>(Resource.Id.todoButton);
+            loadCheckpointButton.Enabled = _existingGame;
             if (_existingGame)
             {
-                triggerTodoPopupButton.SetTextColor(new Color(GetColor(Resource.Color.primaryTextColor)));
+                loadCheckpointButton.SetTextColor(new Color(GetColor(Resource.Color.primaryTextColor)));
             }
             else
             {
-                triggerTodoPopupButton.SetTextColor(Color.Gray);
+                loadCheckpointButton.SetTextColor(Color.Gray);
             }
         }
         /// <summary>
@@ -408,10 +408,10 @@ namespace Draravik.AndroidApp
             // A fade-out still running would otherwise end after this and leave the menu hidden.
             _fadeOut?.Cancel();
             var fadeValues = new float[] { 0, 1 };
-            var holder = ObjectAnimator.OfFloat(_baseLayout, "alpha", fadeValues);
+            var fadeIn = ObjectAnimator.OfFloat(_baseLayout, "alpha", fadeValues);
 
-            holder.SetDuration(100);
-            holder.Start();
+            fadeIn.SetDuration(100);
+            fadeIn.Start();
         }
 
         private void LoadCheckpointConfirm(string key, string name)

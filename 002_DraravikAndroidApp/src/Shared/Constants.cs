@@ -13,9 +13,8 @@ namespace Draravik.AndroidApp.Shared
         {
             get
             {
-                var val = _boxIndent;
                 // 9.2% of the screen width; e.g. 1080 px gives 99 px.
-                return val ?? (int)(_boxIndent = ((int)Math.Round(ScreenUtil.WidthPixels * 0.092f))).Value;
+                return _boxIndent ?? (_boxIndent = (int)Math.Round(ScreenUtil.WidthPixels * 0.092f)).Value;
             }
         }
 

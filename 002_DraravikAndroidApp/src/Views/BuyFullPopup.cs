@@ -389,7 +389,7 @@ namespace Draravik.AndroidApp.Views
                 // Only short text, under 30% of the popup height, is pushed down toward the
                 // middle; taller text keeps the original margin so it is not forced off the
                 // bottom.
-                if (((float)mainText.Height / (float)ContentView.Height) < 0.3f)
+                if (((float)mainText.Height / ContentView.Height) < 0.3f)
                 {
                     // Example: a 600 px popup with 120 px of text gives (600 - 120) / 5.5 = 87.27,
                     // rounded to 87 px added to the top margin.

@@ -208,14 +208,14 @@ namespace Draravik.AndroidApp.Views
                     // cleared when the animation ends, so a later request for it animates again.
                     if (_currentlyAnimatingScrollYTo != targetScrollY)
                     {
-                        var the_anim = global::Android.Animation.ObjectAnimator.OfInt(this, "scrollY", targetScrollY);
-                        the_anim.SetDuration(ScrollDuration);
-                        the_anim.AnimationEnd += (s, e) =>
+                        var scrollAnimator = global::Android.Animation.ObjectAnimator.OfInt(this, "scrollY", targetScrollY);
+                        scrollAnimator.SetDuration(ScrollDuration);
+                        scrollAnimator.AnimationEnd += (s, e) =>
                         {
                             if (_currentlyAnimatingScrollYTo == targetScrollY)
                                 _currentlyAnimatingScrollYTo = -1;
                         };
-                        the_anim.Start();
+                        scrollAnimator.Start();
                         // Keep track of target
                         _currentlyAnimatingScrollYTo = targetScrollY;
                     }
