@@ -24,7 +24,7 @@ namespace Draravik.AndroidApp.Views
         /// <summary>
         /// Texts of the sub-menus opened so far, newest on top; a back choice pops one.
         /// </summary>
-        private readonly Stack<string> _recordedsubChoices;
+        private readonly Stack<string> _recordedSubChoices;
         /// <summary>
         /// Choice texts still to be tapped automatically on replay, consumed one per AddChoices
         /// call.
@@ -40,19 +40,19 @@ namespace Draravik.AndroidApp.Views
             : base(context)
         {
             _choices = choices;
-            _recordedsubChoices = new Stack<string>();
+            _recordedSubChoices = new Stack<string>();
             _subChoicesReplay = new Queue<string>(subChoicesReplayPath);
             _currentLevel = 0;
             _currentOffset = 0;
 
-            var chartLayout = new LinearLayout.LayoutParams(
+            var layoutParams = new LinearLayout.LayoutParams(
                 LinearLayout.LayoutParams.MatchParent,
                 LinearLayout.LayoutParams.WrapContent)
             {
                 TopMargin = Constants.BoxSpacing,
                 BottomMargin = 0
             };
-            LayoutParameters = chartLayout;
+            LayoutParameters = layoutParams;
 
             _choiceGrid = new RelativeLayout(Context);
             _choiceGrid.LayoutParameters = new ViewGroup.LayoutParams(ScreenUtil.WidthPixels, ViewGroup.LayoutParams.WrapContent);
@@ -88,7 +88,7 @@ namespace Draravik.AndroidApp.Views
         {
             // The stack enumerates newest first, so reversing gives the path from the top menu
             // down, the same order the replay queue expects.
-            return _recordedsubChoices.Reverse().ToArray();
+            return _recordedSubChoices.Reverse().ToArray();
         }
 
         public void Run(bool isReplay)
@@ -357,7 +357,7 @@ namespace Draravik.AndroidApp.Views
                 var am = (AccessibilityManager)Context.GetSystemService(Context.AccessibilityService);
                 // Recorded before the submenu is built so GetChoicesMadePath includes it even
                 // while replay continues.
-                _recordedsubChoices.Push(choice.Text);
+                _recordedSubChoices.Push(choice.Text);
                 // Every submenu starts with a back choice that carries the parent's text; a null
                 // text becomes an empty string.
                 var back = new ChoiceDisplay(choice.Text ?? "");
@@ -428,7 +428,7 @@ namespace Draravik.AndroidApp.Views
                 // focus once the scroll ends.
                 _currentLevel--;
                 _currentOffset -= ScreenUtil.WidthPixels;
-                _previousNavigationChoice = _recordedsubChoices.Pop();
+                _previousNavigationChoice = _recordedSubChoices.Pop();
                 // Scrolls from the current ScrollX, not from _currentOffset, one screen width to
                 // the left.
                 ObjectAnimator animator = ObjectAnimator.OfInt(this, "scrollX", ScrollX, ScrollX - ScreenUtil.WidthPixels);
